@@ -1,0 +1,17 @@
+using System.Text.RegularExpressions;
+using TextMatching;
+
+namespace PatternMatching
+{
+    /// <summary>
+    /// RegexPattern's name for TextMatching's MatchSet.
+    /// </summary>
+    class RegexMatchSet : MatchSet
+    {
+        public RegexMatchSet(string input, MatchCollection matches) : base(input, matches) { }
+
+        public bool _jM() { return _lk(); }
+
+        public string _Rb(string replacement) { return _5f(replacement); }
+    }
+}
