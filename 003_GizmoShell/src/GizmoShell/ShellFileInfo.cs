@@ -587,7 +587,7 @@ namespace GizmoShell
                 Refresh(Pidl);
                 return;
             }
-            Refresh(FileName);
+            Refresh(FullPath);
         }
 
         /// <summary>

@@ -272,19 +272,19 @@ namespace GizmoShell
         /// </summary>
         public void Uninstall()
         {
-            if (!TrayNotifyWindow.Close() && !TrayNotifyWindow.Destroy())
-            {
-                Shell.ThrowLastException();
-            }
-            if (!ReBarWindow.Close() && !ReBarWindow.Destroy())
-            {
-                Shell.ThrowLastException();
-            }
             if (!ClockWindow.Close() && !ClockWindow.Destroy())
             {
                 Shell.ThrowLastException();
             }
             if (!TaskSwicthWindow.Close() && !TaskSwicthWindow.Destroy())
+            {
+                Shell.ThrowLastException();
+            }
+            if (!TrayNotifyWindow.Close() && !TrayNotifyWindow.Destroy())
+            {
+                Shell.ThrowLastException();
+            }
+            if (!ReBarWindow.Close() && !ReBarWindow.Destroy())
             {
                 Shell.ThrowLastException();
             }
@@ -618,7 +618,7 @@ namespace GizmoShell
                         IntPtr dataAddress = Shlwapi.SHLockShared(sharedMemoryHandle, processId);
                         if (dataAddress != IntPtr.Zero)
                         {
-                            ABE appBarEdge = ABE.ABE_LEFT;
+                            ABE appBarEdge = ABE.ABE_BOTTOM;
                             Rectangle screenBound = Screen.FromHandle(Handle).Bounds;
                             // Distances from each side of this window to the matching side of its
                             // screen. Example: a window whose bottom matches the screen bottom
@@ -630,7 +630,7 @@ namespace GizmoShell
 
                             if (distanceToLeft < distanceToTop && distanceToLeft < distanceToBottom && distanceToLeft < distanceToRight)
                             {
-                                appBarEdge = ABE.ABE_TOP;
+                                appBarEdge = ABE.ABE_LEFT;
                             }
                             else if (distanceToRight < distanceToTop && distanceToRight < distanceToBottom && distanceToRight < distanceToLeft)
                             {
@@ -638,7 +638,7 @@ namespace GizmoShell
                             }
                             else if (distanceToTop < distanceToBottom)
                             {
-                                appBarEdge = ABE.ABE_BOTTOM;
+                                appBarEdge = ABE.ABE_TOP;
                             }
                             APPBARDATA readData = (APPBARDATA)Marshal.PtrToStructure(dataAddress, typeof(APPBARDATA));
                             readData.rc = new Rect()
@@ -904,10 +904,9 @@ namespace GizmoShell
         #region Raise events
 
         /// <summary>
-        /// Each subscriber is called asynchronously through BeginInvoke with its own EndInvoke
-        /// callback. Handlers therefore run off the caller's thread and outside opLock, and one
-        /// slow or failing handler does not block the others or the sender. BeginInvoke on a
-        /// delegate is supported on .NET Framework only.
+        /// Each subscriber is called asynchronously in its own thread-pool task. Handlers therefore
+        /// run off the caller's thread and outside opLock, and one slow or failing handler does not
+        /// block the others or the sender.
         /// </summary>
         void RaiseIconAdded(ShellNotifyIcon icon)
         {
@@ -917,10 +916,7 @@ namespace GizmoShell
                 Delegate[] eventSubscribers = eventHandle.GetInvocationList();
                 foreach (ShellNotifyIconEventDelegate subscriber in eventSubscribers)
                 {
-                    subscriber.BeginInvoke(icon, (result) =>
-                    {
-                        (result.AsyncState as ShellNotifyIconEventDelegate).EndInvoke(result);
-                    }, subscriber);
+                    System.Threading.Tasks.Task.Run(() => subscriber(icon));
                 }
             }
         }
@@ -933,10 +929,7 @@ namespace GizmoShell
                 Delegate[] eventSubscribers = eventHandle.GetInvocationList();
                 foreach (ShellNotifyIconEventDelegate subscriber in eventSubscribers)
                 {
-                    subscriber.BeginInvoke(icon, (result) =>
-                    {
-                        (result.AsyncState as ShellNotifyIconEventDelegate).EndInvoke(result);
-                    }, subscriber);
+                    System.Threading.Tasks.Task.Run(() => subscriber(icon));
                 }
             }
         }
@@ -949,10 +942,7 @@ namespace GizmoShell
                 Delegate[] eventSubscribers = eventHandle.GetInvocationList();
                 foreach (ShellNotifyIconEventDelegate subscriber in eventSubscribers)
                 {
-                    subscriber.BeginInvoke(icon, (result) =>
-                    {
-                        (result.AsyncState as ShellNotifyIconEventDelegate).EndInvoke(result);
-                    }, subscriber);
+                    System.Threading.Tasks.Task.Run(() => subscriber(icon));
                 }
             }
         }
@@ -965,10 +955,7 @@ namespace GizmoShell
                 Delegate[] eventSubscribers = eventHandle.GetInvocationList();
                 foreach (ShellNotifyIconEventDelegate subscriber in eventSubscribers)
                 {
-                    subscriber.BeginInvoke(icon, (result) =>
-                    {
-                        (result.AsyncState as ShellNotifyIconEventDelegate).EndInvoke(result);
-                    }, subscriber);
+                    System.Threading.Tasks.Task.Run(() => subscriber(icon));
                 }
             }
         }
@@ -1035,6 +1022,9 @@ namespace GizmoShell
                 return User32.DefWindowProc(hWnd, msg, wParam, lParam);
             }
             #endregion
+
+            Message message = Message.Create(hWnd, (int)msg, wParam, lParam);
+            RaiseTrayWindowMessage(ref message);
 
             #region Close
             //if the tray window gets closed then remove the icons in our list.

@@ -7,9 +7,9 @@ namespace Win32API.Headers.Shell32.Enumerations
         /// <summary>
         /// Edges are numbered values, not flags, so only one edge applies at a time.
         /// </summary>
-        ABE_BOTTOM = +0,
-        ABE_LEFT = +1,
+        ABE_BOTTOM = +3,
+        ABE_LEFT = +0,
         ABE_RIGHT = +2,
-        ABE_TOP = +3
+        ABE_TOP = +1
     }
 }

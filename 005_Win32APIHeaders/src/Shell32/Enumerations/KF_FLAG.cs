@@ -3,8 +3,7 @@ namespace Win32API.Headers.Shell32.Enumerations
     public enum KF_FLAG : uint
     {
         /// <summary>
-        /// KF_FLAG_ALIAS_ONLY, 0x10001, includes the NO_APPCONTAINER_REDIRECTION bit, so testing
-        /// for that bit alone also matches ALIAS_ONLY.
+        /// Each flag is a single bit; KF_FLAG_ALIAS_ONLY is the top bit, 0x80000000.
         /// </summary>
         KF_FLAG_SIMPLE_IDLIST = 0x00000100,
         KF_FLAG_NOT_PARENT_RELATIVE = 0x00000200,
@@ -15,6 +14,6 @@ namespace Win32API.Headers.Shell32.Enumerations
         KF_FLAG_DONT_VERIFY = 0x00004000,
         KF_FLAG_CREATE = 0x00008000,
         KF_FLAG_NO_APPCONTAINER_REDIRECTION = 0x00010000,
-        KF_FLAG_ALIAS_ONLY = 0x00010001
+        KF_FLAG_ALIAS_ONLY = 0x80000000
     }
 }

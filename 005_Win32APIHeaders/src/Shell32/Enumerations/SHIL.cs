@@ -11,8 +11,8 @@ namespace Win32API.Headers.Shell32.Enumerations
         SHIL_SYSSMALL = 3,    // normally SHGetFileInfo(SHGFI_SMALLICON)
         SHIL_JUMBO = 4,    // normally 256x256
         /// <summary>
-        /// SHIL_LAST equals SHIL_JUMBO plus one and works as a count.
+        /// SHIL_LAST equals SHIL_JUMBO, the last valid index.
         /// </summary>
-        SHIL_LAST = 5
+        SHIL_LAST = 4
     }
 }
