@@ -70,7 +70,7 @@ public class VirtualDrive : VirtualDriveBase
     get => fileSystem;
     set
     {
-      if (fileSystem == null)
+      if (value == null)
       {
         throw new ArgumentNullException(nameof(fileSystem));
       }
@@ -93,7 +93,7 @@ public class VirtualDrive : VirtualDriveBase
     get => mountMediaTimeout;
     set
     {
-      if (mountMediaTimeout < 0)
+      if (value < 0)
       {
         throw new ArgumentOutOfRangeException(nameof(MountMediaTimeout));
       }
@@ -102,7 +102,7 @@ public class VirtualDrive : VirtualDriveBase
   }
   public long VolumeSize
   {
-    get => TotalSectors * 1024 * 1024 * SectorSize;
+    get => TotalSectors * SectorSize / (1024 * 1024);
     set
     {
       if (value < 0)
@@ -147,7 +147,7 @@ public class VirtualDrive : VirtualDriveBase
     get => sectorSize;
     set
     {
-      if (sectorSize < 512 || sectorSize > 4096)
+      if (value < 512 || value > 4096)
       {
         throw new ArgumentOutOfRangeException(nameof(SectorSize), value, "Sector size must be at least 512 or multiple of 512 and not exceed value of 4096.");
       }
@@ -721,9 +721,9 @@ public class VirtualDrive : VirtualDriveBase
         string newPath = Root.GetChildPath(e.NewFileName);
 
         IcyFileSystemInfo fileInfo = Root.GetChildFileInfo(e.FileName);
-        if (!fileInfo.IsDirectory)
+        if (fileInfo.IsDirectory)
         {
-          fileInfo = Root.GetChildFileInfo(e.FileName, false);
+          fileInfo = Root.GetChildDirectoryInfo(e.FileName, false);
         }
 
         fileInfo.MoveTo(newPath);
@@ -981,8 +981,8 @@ public class VirtualDrive : VirtualDriveBase
   }
 
   /// <summary>
-  /// Returns the NativeErrorCode of the innermost Win32Exception. Any other exception yields 0, the
-  /// same value as no error.
+  /// Returns the NativeErrorCode of the innermost Win32Exception, else the Win32 code an HRESULT
+  /// carries (a missing file gives ERROR_FILE_NOT_FOUND), else ERROR_GEN_FAILURE (0x1F).
   /// </summary>
   protected int ParseNativeError(Exception ex)
   {
@@ -994,7 +994,7 @@ public class VirtualDrive : VirtualDriveBase
       return win32ex.NativeErrorCode;
     }
 
-    return 0;
+    return ((uint)exception.HResult >> 16) == 0x8007 ? exception.HResult & 0xFFFF : 0x1F;
   }
 
   protected void RaiseErrorEvent(Exception ex)
@@ -1068,14 +1068,14 @@ public class VirtualDrive : VirtualDriveBase
 
   public override void Unmount(bool force)
   {
-    // Mounting points are removed before the media is unmounted.
+    // Mounting points are removed, last first as the list shrinks, before the media is unmounted.
     var points = FileSystem.MountingPoints.Count;
 
     if (points > 0)
     {
       foreach(var index in Enumerable.Range(0, points))
       {
-        FileSystem.RemoveMountingPoint(index, null, 0, 0);
+        FileSystem.RemoveMountingPoint(points - 1 - index, null, 0, 0);
       }
     }
 
