@@ -1,0 +1,8 @@
+namespace Client;
+
+/// <summary>
+/// The client's process monitoring, as exported to plugins.
+/// </summary>
+public interface IProcessMonitor
+{
+}

@@ -1,0 +1,120 @@
+// Stand-in for the callback filter components Cbprocess, Cbregistry and Cbfilter (third-party drivers, not
+// available): no filter driver is installed here, so starting a filter fails and no event is ever raised.
+// The components keep what they are given (settings, rules, the runtime licence key property); no key is
+// checked or accepted.
+namespace callback.CBFSFilter;
+
+[Flags]
+public enum CbfilterFilteringOptions
+{
+    foSilent = 1
+}
+
+[Flags]
+public enum CbregistryFilteringOptions
+{
+    foMonitorOnly = 1
+}
+
+public class CbprocessProcessCreationEventArgs : EventArgs
+{
+    public int ProcessId { get; init; }
+    public int ParentProcessId { get; init; }
+    public string ImageFileName { get; init; }
+    public string CommandLine { get; init; }
+    public int ResultCode { get; set; }
+}
+
+public class CbprocessProcessTerminationEventArgs : EventArgs
+{
+    public int ProcessId { get; init; }
+    public string ImageFileName { get; init; }
+}
+
+public class CbregistryBeforeOpenKeyEventArgs : EventArgs
+{
+    public string FullName { get; init; }
+    public int DesiredAccess { get; init; }
+    public int ResultCode { get; set; }
+}
+
+public class Cbprocess
+{
+    private string productGuid;
+    private readonly Dictionary<int, bool> filteredProcesses = new();
+    private readonly List<string> configuration = new();
+
+    public event EventHandler<CbprocessProcessCreationEventArgs> OnProcessCreation;
+    public event EventHandler<CbprocessProcessTerminationEventArgs> OnProcessTermination;
+
+    public string RuntimeLicense { get; set; }
+
+    public void Initialize(string productGuid) => this.productGuid = productGuid;
+
+    public string Config(string configurationString)
+    {
+        configuration.Add(configurationString);
+        return string.Empty;
+    }
+
+    public void StartFilter(int timeout) => throw FilterDriver.NotInstalled();
+
+    public void StopFilter()
+    {
+        // Nothing was started.
+    }
+
+    public void AddFilteredProcessById(int processId, bool includeChildren) => filteredProcesses[processId] = includeChildren;
+}
+
+public class Cbregistry
+{
+    private string productGuid;
+    private readonly List<(string KeyMask, int AccessFlags, long ControlFlags)> rules = new();
+
+    public event EventHandler<CbregistryBeforeOpenKeyEventArgs> OnBeforeOpenKey;
+
+    public string RuntimeLicense { get; set; }
+
+    public CbregistryFilteringOptions FilteringOptions { get; set; }
+
+    public void Initialize(string productGuid) => this.productGuid = productGuid;
+
+    public void StartFilter(int timeout) => throw FilterDriver.NotInstalled();
+
+    public void StopFilter()
+    {
+        // Nothing was started.
+    }
+
+    public void AddFilterRule(string keyMask, int accessFlags, long controlFlags) => rules.Add((keyMask, accessFlags, controlFlags));
+}
+
+public class Cbfilter
+{
+    private string productGuid;
+
+    public string RuntimeLicense { get; set; }
+
+    public CbfilterFilteringOptions FilteringOptions { get; set; }
+
+    public bool SilentStarting { get; set; }
+
+    public bool UseReparseProcessing { get; set; }
+
+    public bool StartMonitoring { get; set; }
+
+    public void Initialize(string productGuid) => this.productGuid = productGuid;
+
+    public void StartFilter(int timeout) => throw FilterDriver.NotInstalled();
+
+    public void StopFilter(bool detachAll)
+    {
+        // Nothing was started.
+    }
+}
+
+internal static class FilterDriver
+{
+    public static InvalidOperationException NotInstalled() => new("The filter driver is not installed.");
+}
