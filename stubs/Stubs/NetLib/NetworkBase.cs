@@ -1,14 +1,14 @@
 // Stand-in for NetLib's NetworkBase (outside library, not available): the base of a networked program. It
 // holds the stream and datagram connections (reporting each change), a connection timer, the lock for
 // network operations, network availability from System.Net.NetworkInformation, and the connect outcome
-// events; Initialize and Deinitialize run the derived class's OnInitialize and OnDeinitialize.
+// events, property change notification; Initialize and Deinitialize run the derived class's OnInitialize and OnDeinitialize.
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using CoreLib.Net;
 
 namespace NetLib;
 
-public abstract class NetworkBase
+public abstract class NetworkBase : SharedLib.PropertyChangedBase
 {
     protected readonly object NET_OP_LOCK = new();
     private IConnection _streamConnection = new SocketConnection();

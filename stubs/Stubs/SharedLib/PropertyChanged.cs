@@ -1,5 +1,6 @@
 // Stand-in for SharedLib's PropertyChangedBase and PropertyChangedNotificator (outside library, not
-// available): INotifyPropertyChanged bases that raise PropertyChanged for a property name.
+// available): INotifyPropertyChanged bases that raise PropertyChanged for a property name, and set a
+// property's field and raise it.
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
@@ -12,6 +13,12 @@ namespace SharedLib
         protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected void SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            field = value;
+            RaisePropertyChanged(propertyName);
         }
     }
 
