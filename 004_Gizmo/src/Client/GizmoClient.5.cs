@@ -175,7 +175,7 @@ namespace Client
                 HostGroupId = Settings.HostGroupId,
                 Number = Settings.Number,
                 LocationId = string.IsNullOrWhiteSpace(options.Value.LocationId) ? null : options.Value.LocationId,
-                StoreId = string.IsNullOrWhiteSpace(options.Value.LocationId) ? null : options.Value.LocationId,
+                StoreId = string.IsNullOrWhiteSpace(options.Value.StoreId) ? null : options.Value.StoreId,
             };
 
             try
@@ -484,8 +484,8 @@ namespace Client
                 // or after a swallowed lookup error.
                 ISyncOperation op = Dispatcher.CreateSyncOperation(CommandType.UserDataOperation, UserOperations.ImageGet, type, entityId);
 
-                await op.StartAsync(cancellationToken);
-                await op.WaitCompleteAsync(cancellationToken);
+                await op.StartAsync(userCancellationToken);
+                await op.WaitCompleteAsync(userCancellationToken);
 
                 byte[] image = op.DataObject as byte[];
                 if (image is not null)

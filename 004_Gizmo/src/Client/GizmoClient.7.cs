@@ -284,6 +284,7 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
             if (connection == null || !connection.IsValid)
             {
                 Logger.LogWarning("Connection settings are null or invalid.");
+                return;
             }
             if (IsConnecting || !AllowConnecting)
             {
@@ -826,7 +827,7 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
                 message = _localizationService.GetString("GIZ_MESSAGE_ORDER_ON_HOLD");
                 break;
             case OrderStatus.Completed:
-                title = _localizationService.GetString("GIZ_MESSAGE_ORDER_CANCELED_HEADER");
+                title = _localizationService.GetString("GIZ_MESSAGE_ORDER_COMPLETED_HEADER");
                 message = _localizationService.GetString("GIZ_MESSAGE_ORDER_COMPLETED");
                 break;
         };

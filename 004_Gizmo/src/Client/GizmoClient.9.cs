@@ -75,7 +75,7 @@ namespace Client
                 }
                 catch (Exception e)
                 {
-                    Logger.LogError("Cached Settings initialization failed.", e.Message);
+                    Logger.LogError(e, "Cached Settings initialization failed.");
                 }
             }
             RaiseActivityChange(ClientStartupActivity.SecurityInitialization);
@@ -220,7 +220,7 @@ namespace Client
                             Logger.LogTrace(
                                 "Preferred connection settings found {preferedIpAddress}:{connectPort} in registry.",
                                 preferedIpAddress,
-                                port ?? "default"
+                                preferedPort
                                 );
                         }
                         else

@@ -38,6 +38,8 @@ public class ClientInterfaceOptions
 public class IntegrationOptions
 {
     public string LocationId { get; set; }
+
+    public string StoreId { get; set; }
 }
 
 [MessagePackObject(true)]
