@@ -18,6 +18,16 @@ namespace Gizmo.DAL.Entities
     /// </summary>
     public enum PEGI
     {
+        [AgeRating(Age = 3)]
+        PEGI3,
+        [AgeRating(Age = 7)]
+        PEGI7,
+        [AgeRating(Age = 12)]
+        PEGI12,
+        [AgeRating(Age = 16)]
+        PEGI16,
+        [AgeRating(Age = 18)]
+        PEGI18,
     }
 
     /// <summary>
@@ -25,6 +35,18 @@ namespace Gizmo.DAL.Entities
     /// </summary>
     public enum ESRB
     {
+        [AgeRating(Age = 3)]
+        EarlyChildhood,
+        [AgeRating(Age = 6)]
+        Everyone,
+        [AgeRating(Age = 10)]
+        EveryoneTenPlus,
+        [AgeRating(Age = 13)]
+        Teen,
+        [AgeRating(Age = 17)]
+        Mature,
+        [AgeRating(Age = 18)]
+        AdultsOnly,
     }
 
     [AttributeUsage(AttributeTargets.Field)]
