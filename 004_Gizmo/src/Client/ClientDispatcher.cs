@@ -5,7 +5,6 @@ using CyClone.Core;
 using Gizmo.Client;
 using Client.Parsers;
 using Gizmo.Client.UI.ViewModels;
-using Gizmo.Client.UI.ViewModels.IT;
 using SharedLib;
 using SharedLib.Dispatcher;
 using SharedLib.Operations;

@@ -519,7 +519,7 @@ namespace Client
             LogAddError(messgae, null, category);
         }
 
-        public void LogAddError(String message, Exception ex, LogCategories category)
+        public void LogAddError(String message, Exception ex, LogCategories category = LogCategories.None)
         {
             LogAddMessage(message, category, EventTypes.Error, ex);
         }

@@ -140,7 +140,7 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
         return new Exception(ex.Message);
     }
 
-    private void RestoreSpecailFoldersPaths(KnownFolderTypes byEnum)
+    private void RestoreSpecailFoldersPaths(KnownFolderTypes byEnum = KnownFolderTypes.All)
     {
         foreach (var flag in byEnum.GetIndividualFlags())
         {
@@ -749,7 +749,7 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
         var timeValue = minutes.ToString();
         var MESSAGE_WARNING = _localizationService.GetString("GIZ_TIME_NOTIFICATION_TITLE") ?? "WARNING";
 
-        var NOTIFICATION_MESSAGE = this.GetSettingsValue<string?>(nameof(ClientSettings.TimeNotificationMessage));
+        NOTIFICATION_MESSAGE = this.GetSettingsValue<string?>(nameof(ClientSettings.TimeNotificationMessage));
         if (string.IsNullOrWhiteSpace(NOTIFICATION_MESSAGE))
         {
             NOTIFICATION_MESSAGE = _localizationService.GetString("GIZ_TIME_NOTIFICATION_MESSAGE", timeValue);

@@ -1,8 +1,7 @@
-// Stand-in for CoreLib.WindowsAPI's NativeConstants (outside library, not available): the operating
-// system the process runs on.
+// Stand-in for CoreLib.WindowsAPI's NativeConstants (outside library, not available): the client imports it
+// with a using static and takes nothing from it.
 namespace CoreLib.WindowsAPI;
 
 public static class NativeConstants
 {
-    public static readonly OperatingSystem OPERATING_SYSTEM = Environment.OSVersion;
 }

@@ -1,5 +1,5 @@
-// Stand-in for CoreLib's extension methods (outside library, not available): hex text of bytes, the
-// single flags set in an enum value, an attribute on an enum value, and an age in whole years.
+// Stand-in for CoreLib's extension methods (outside library, not available): hex text of bytes, an
+// attribute on an enum value, and an age in whole years.
 using System.Reflection;
 
 namespace CoreLib;
@@ -8,16 +8,6 @@ public static class CommonExtensions
 {
     public static string ToHex(this byte[] data, bool lowerCase) =>
         lowerCase ? Convert.ToHexStringLower(data) : Convert.ToHexString(data);
-
-    public static IEnumerable<T> GetIndividualFlags<T>(this T value) where T : struct, Enum
-    {
-        foreach (var flag in Enum.GetValues<T>())
-        {
-            var bits = Convert.ToUInt64(flag);
-            if (bits != 0 && (bits & (bits - 1)) == 0 && value.HasFlag(flag))
-                yield return flag;
-        }
-    }
 
     public static T GetAttributeOfType<T>(this Enum value) where T : Attribute =>
         value.GetType().GetField(value.ToString())?.GetCustomAttribute<T>()

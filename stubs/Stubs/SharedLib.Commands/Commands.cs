@@ -1,5 +1,6 @@
 // Stand-in for the shared library's command enums (SharedLib.Commands, outside library, not available): the
-// command groups and the operations of each group that the client sends to the server.
+// command groups and the operations of each group that the client sends to the server, and those the server
+// sends to the client.
 namespace SharedLib.Commands
 {
     public enum CommandType
@@ -10,6 +11,12 @@ namespace SharedLib.Commands
         UserDataOperation,
         ApplicationInformation,
         ApplicationManagement,
+        PowerManagement,
+        ClientSettingsManagement,
+        ClientOperations,
+        ClientModuleManagement,
+        SecurityManagement,
+        ServiceToClient,
     }
 
     public enum UserOperations
@@ -47,6 +54,11 @@ namespace SharedLib.Commands
         UserCreditLimitGet,
         ImageGet,
         ImageHashGet,
+        Authorization_UserLogin,
+        User_UserLockEnter,
+        User_UserLockExit,
+        UserHomePathGet,
+        GroupConfigurationGet,
     }
 
     public enum ApplicationManagement
@@ -68,10 +80,45 @@ namespace SharedLib.Commands
         UserPersonalFileGet,
         UserPopularApplicationsGet,
         UserPopularExecutablesGet,
+        AppExeExecutionGraphGet,
+        AppProfilesSet,
     }
 
     public enum LogManagement
     {
         Add,
+    }
+
+    public enum ClientSettingsManagement
+    {
+        SettingsSet,
+        SettingsValueSet,
+        SettingsValueGet,
+        GroupConfigurationReset,
+    }
+
+    public enum ClientOperations
+    {
+        Restart,
+        Stop,
+        IdSet,
+        OutOfOrderSet,
+        MaintenanceSet,
+    }
+
+    public enum ClientModuleManagement
+    {
+        Uninstall,
+    }
+
+    public enum SecurityManagement
+    {
+        SecurityProfilesSet,
+    }
+
+    public enum ServiceToClient
+    {
+        EventNotify,
+        ReservationChange,
     }
 }

@@ -50,6 +50,9 @@ public class Cbfs
     public static Cbfs GetByMountingPoint(string mountingPoint) =>
         mounted.TryGetValue(mountingPoint, out var cbfs) && cbfs.mediaMounted ? cbfs : null;
 
+    // 0: the driver is not installed (none is here).
+    public int GetDriverStatus(string productGuid) => 0;
+
     // Nothing to create: no driver is installed.
     public void CreateStorage()
     {

@@ -1,5 +1,6 @@
 // Stand-in for the callback filter components Cbprocess, Cbregistry and Cbfilter (third-party drivers, not
-// available): no filter driver is installed here, so starting a filter fails and no event is ever raised.
+// available): no filter driver is installed here, so the driver status is 0 (not installed), starting a filter
+// fails and no event is ever raised.
 // The components keep what they are given (settings, rules, the runtime licence key property); no key is
 // checked or accepted.
 namespace callback.CBFSFilter;
@@ -51,6 +52,8 @@ public class Cbprocess
 
     public void Initialize(string productGuid) => this.productGuid = productGuid;
 
+    public int GetDriverStatus(string productGuid) => FilterDriver.NOT_INSTALLED;
+
     public string Config(string configurationString)
     {
         configuration.Add(configurationString);
@@ -80,6 +83,8 @@ public class Cbregistry
 
     public void Initialize(string productGuid) => this.productGuid = productGuid;
 
+    public int GetDriverStatus(string productGuid) => FilterDriver.NOT_INSTALLED;
+
     public void StartFilter(int timeout) => throw FilterDriver.NotInstalled();
 
     public void StopFilter()
@@ -106,6 +111,8 @@ public class Cbfilter
 
     public void Initialize(string productGuid) => this.productGuid = productGuid;
 
+    public int GetDriverStatus(string productGuid) => FilterDriver.NOT_INSTALLED;
+
     public void StartFilter(int timeout) => throw FilterDriver.NotInstalled();
 
     public void StopFilter(bool detachAll)
@@ -116,5 +123,7 @@ public class Cbfilter
 
 internal static class FilterDriver
 {
+    public const int NOT_INSTALLED = 0;
+
     public static InvalidOperationException NotInstalled() => new("The filter driver is not installed.");
 }
