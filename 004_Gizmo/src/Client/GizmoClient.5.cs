@@ -189,7 +189,7 @@ namespace Client
                 // characters.
                 if (qrOptions.Value.IsBase64)
                 {
-                    string base64Payload = Convert.ToBase64String(qrCodeBuffer);
+                    string base64Payload = System.Convert.ToBase64String(qrCodeBuffer);
                     qrCodeBuffer = System.Text.Encoding.UTF8.GetBytes(base64Payload);
                 }
 
@@ -432,9 +432,9 @@ namespace Client
                     // here; the outer handler logs that and returns null.
                     string imageTypeDirectory = type switch
                     {
-                        Gizmo.UI.ImageType.CommonApp => "App",
-                        Gizmo.UI.ImageType.CommonAppExe => "AppExe",
-                        Gizmo.UI.ImageType.CommonProduct => "Product",
+                        Gizmo.UI.ImageType.App => "App",
+                        Gizmo.UI.ImageType.AppExe => "AppExe",
+                        Gizmo.UI.ImageType.Product => "Product",
                         _ => throw new NotSupportedException()
                     };
 

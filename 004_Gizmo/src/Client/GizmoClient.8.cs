@@ -41,7 +41,7 @@ public sealed partial class GizmoClient : NetworkBase, IClient, IProcessMonitor,
         try
         {
             bool isNotCallingExecutable(ExecutionContext context)
-                => context.Executable.Id != callingExecutableId;
+                => context.Executable.ID != callingExecutableId;
 
             // A null context map counts as zero programs.
             int result = this._executionContexts?

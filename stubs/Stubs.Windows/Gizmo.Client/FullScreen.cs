@@ -1,5 +1,6 @@
 // Stand-in for the full-screen contracts of the UI library (Gizmo.Client, outside library, not available): what
-// the UI asks of the client when a window enters or leaves full screen and session lock, and the results.
+// the UI asks of the client when a window enters or leaves full screen and session lock, and the results (a
+// full-screen result carries on the result of entering or leaving the session lock).
 using System.Windows;
 using CoreLib;
 
@@ -61,8 +62,17 @@ public class FullScreenExitOptions
     public bool EnableCursor { get; set; }
 }
 
+public class SessionLockResult(ResultStatus status, Exception exception = null)
+{
+    public ResultStatus Status { get; } = status;
+
+    public Exception Exception { get; } = exception;
+}
+
 public class FullScreenEnterResult(ResultStatus status, Exception exception = null)
 {
+    public FullScreenEnterResult(SessionLockResult lockResult) : this(lockResult.Status, lockResult.Exception) { }
+
     public static FullScreenEnterResult Default { get; } = new(ResultStatus.Ok);
 
     public ResultStatus Status { get; } = status;
@@ -72,6 +82,8 @@ public class FullScreenEnterResult(ResultStatus status, Exception exception = nu
 
 public class FullScreenExitResult(ResultStatus status, Exception exception = null)
 {
+    public FullScreenExitResult(SessionLockResult lockResult) : this(lockResult.Status, lockResult.Exception) { }
+
     public static FullScreenExitResult Default { get; } = new(ResultStatus.Ok);
 
     public ResultStatus Status { get; } = status;

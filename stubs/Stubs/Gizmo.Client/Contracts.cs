@@ -15,6 +15,10 @@ public interface IImageService
 
 public interface IAppExeExecutionContext
 {
+    /// <summary>
+    /// Runs the executable; the UI calls this on the context it got from AppExeExecutionContextGetAsync.
+    /// </summary>
+    Task ExecuteAsync(CancellationToken cancellationToken = default);
 }
 
 public interface IAppExecutionContextResult

@@ -12,7 +12,11 @@ public class ShutDownEventArgs(bool restart, bool crashed) : EventArgs
     public bool Crashed { get; } = crashed;
 }
 
-public class UserLoginStateChangeEventArgs : EventArgs { }
+public class UserLoginStateChangeEventArgs(IUserProfile userProfile, LoginState state) : EventArgs
+{
+    public IUserProfile UserProfile { get; } = userProfile;
+    public LoginState State { get; } = state;
+}
 
 public class UserPasswordChangeEventArgs(string newPassword) : EventArgs
 {

@@ -18,6 +18,8 @@ public sealed class GlobalCancellationService : IDisposable
 public interface ILocalizationService
 {
     string GetString(string key);
+
+    string GetString(string key, params object[] args);
 }
 
 /// <summary>
@@ -26,6 +28,8 @@ public interface ILocalizationService
 internal sealed class LocalizationService : ILocalizationService
 {
     public string GetString(string key) => key;
+
+    public string GetString(string key, params object[] args) => string.Format(GetString(key), args);
 }
 
 [Flags]

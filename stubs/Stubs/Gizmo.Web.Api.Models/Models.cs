@@ -1,11 +1,16 @@
 // Stand-in for the user API's models (Gizmo.Web.Api.Models, outside library, not available): the data the
 // client sends to and receives from the server. The client only passes them through MessagePack, so they
-// carry no members of their own here.
+// carry no members of their own here; the user profile is also the client's current user (Gizmo.IUserProfile).
 using MessagePack;
 
 namespace Gizmo.Web.Api.Models;
 
-[MessagePackObject(true)] public class UserProfileModel { }
+[MessagePackObject(true)] public class UserProfileModel : Gizmo.IUserProfile
+{
+    public bool IsGuest { get; set; }
+
+    public DateTime BirthDate { get; set; }
+}
 [MessagePackObject(true)] public class UserProfileModelUpdate { }
 [MessagePackObject(true)] public class UserBalanceModel { }
 [MessagePackObject(true)] public class UserCreditLimitModel { }

@@ -4,10 +4,14 @@ namespace Gizmo;
 
 public enum LoginState
 {
+    LoggedOut,
+    LoggingIn,
+    LoggedIn,
 }
 
 public enum LoginResult
 {
+    Success,
 }
 
 public enum RegistrationVerificationMethod

@@ -50,11 +50,6 @@ namespace SharedLib.Applications
     {
         public int ID { get; set; }
 
-        /// <summary>
-        /// The same as <see cref="ID"/>; the client reads both names.
-        /// </summary>
-        public int Id => ID;
-
         public string ExecutableName { get; set; }
 
         public string ExecutablePath { get; set; }

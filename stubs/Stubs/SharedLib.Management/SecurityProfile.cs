@@ -11,7 +11,10 @@ namespace SharedLib.Management
         IEnumerable<ISecurityPolicy> Policies { get; }
     }
 
-    public interface ISecurityPolicy
+    /// <summary>
+    /// A policy is a restriction the client applies while the profile is in force.
+    /// </summary>
+    public interface ISecurityPolicy : IRestriction
     {
         SecurityPolicyType Type { get; }
     }
