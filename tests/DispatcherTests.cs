@@ -34,6 +34,25 @@ namespace Tests
             }
         }
 
+        // Asks the other side back from within its parse, as the client's group configuration reset does.
+        private class AskingParser : IMessageParser
+        {
+            public bool TryParse(IMessageDispatcher dispatcher, DispatcherMessage message, out object[] result)
+            {
+                var op = dispatcher.CreateSyncOperation(CommandType.ClientSettingsManagement);
+                op.StartEx();
+                op.WaitCompleteEx();
+                result = new object[] { MessagePackSerializer.Serialize(op.GetMessagePackResult<string>()) };
+                return true;
+            }
+        }
+
+        private class ThrowingParser : IMessageParser
+        {
+            public bool TryParse(IMessageDispatcher dispatcher, DispatcherMessage message, out object[] result) =>
+                throw new InvalidOperationException("parser failed");
+        }
+
         // A loopback listener stands for the other side; the dispatcher's connection is a SocketConnection, as
         // the client sets it up.
         private static async Task<(TestDispatcher, SocketConnection, Socket)> ConnectAsync(TcpListener listener)
@@ -121,6 +140,79 @@ namespace Tests
                 Assert.Equal(7, reply.Id);
                 Assert.Equal(OperationState.Completed, reply.State);
                 Assert.Equal("handled", MessagePackSerializer.Deserialize<string>((byte[])reply.Data[0]));
+            }
+            finally
+            {
+                connection.Close();
+                other.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task Parser_ThatAsksTheOtherSideBack_GetsItsReplyAndAnswers()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var (dispatcher, connection, other) = await ConnectAsync(listener);
+            dispatcher.Parsers.Add(new AskingParser());
+            try
+            {
+                await SendAsync(other, new DispatcherMessage { Id = 7, Type = CommandType.EventNotify });
+
+                var asked = await ReceiveAsync(other).WaitAsync(TimeSpan.FromSeconds(10));
+                Assert.False(asked.IsReply);
+                Assert.Equal(CommandType.ClientSettingsManagement, asked.Type);
+                await SendAsync(other, new DispatcherMessage { Id = asked.Id, IsReply = true, State = OperationState.Completed, Data = new object[] { MessagePackSerializer.Serialize("configuration") } });
+
+                var reply = await ReceiveAsync(other).WaitAsync(TimeSpan.FromSeconds(10));
+                Assert.True(reply.IsReply);
+                Assert.Equal(7, reply.Id);
+                Assert.Equal(OperationState.Completed, reply.State);
+                Assert.Equal("configuration", MessagePackSerializer.Deserialize<string>((byte[])reply.Data[0]));
+            }
+            finally
+            {
+                connection.Close();
+                other.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task ErrorReplies_UnparsedFailedAndLost()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var (dispatcher, connection, other) = await ConnectAsync(listener);
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            try
+            {
+                // A request no parser takes is answered NotSupported; one whose parser throws, Failed.
+                await SendAsync(other, new DispatcherMessage { Id = 1, Type = CommandType.EventNotify });
+                Assert.Equal(OperationState.NotSupported, (await ReceiveAsync(other).WaitAsync(timeout.Token)).State);
+                dispatcher.Parsers.Add(new ThrowingParser());
+                await SendAsync(other, new DispatcherMessage { Id = 2, Type = CommandType.EventNotify });
+                Assert.Equal(OperationState.Failed, (await ReceiveAsync(other).WaitAsync(timeout.Token)).State);
+
+                // The same replies to the dispatcher's own operations end its wait with an exception.
+                var unsupported = dispatcher.CreateSyncOperation(CommandType.LogManagement, LogManagement.Add, "message");
+                await unsupported.StartAsync(timeout.Token);
+                var request = await ReceiveAsync(other).WaitAsync(timeout.Token);
+                await SendAsync(other, new DispatcherMessage { Id = request.Id, IsReply = true, State = OperationState.NotSupported });
+                await Assert.ThrowsAsync<OperationNotSupportedException>(() => unsupported.WaitCompleteAsync(timeout.Token));
+
+                var failed = dispatcher.CreateSyncOperation(CommandType.LogManagement, LogManagement.Add, "message");
+                await failed.StartAsync(timeout.Token);
+                request = await ReceiveAsync(other).WaitAsync(timeout.Token);
+                await SendAsync(other, new DispatcherMessage { Id = request.Id, IsReply = true, State = OperationState.Failed });
+                await Assert.ThrowsAsync<InvalidOperationException>(() => failed.WaitCompleteAsync(timeout.Token));
+
+                // Detaching the connection ends a pending operation as lost.
+                var pending = dispatcher.CreateSyncOperation(CommandType.LogManagement, LogManagement.Add, "message");
+                await pending.StartAsync(timeout.Token);
+                dispatcher.DetachCurrent();
+                await Assert.ThrowsAsync<ConnectionLostException>(() => pending.WaitCompleteAsync(timeout.Token));
             }
             finally
             {

@@ -24,9 +24,11 @@ namespace SharedLib.Dispatcher
         private readonly bool _ignoreUnparsed;
         private volatile IConnection _connection;
         private int _lastOperationId;
+        private Task _parsing = Task.CompletedTask;
 
         /// <param name="parseOnInvokeQueue">Requests reach the parsers on the thread processing the invoke
-        /// queue instead of the receiving thread.</param>
+        /// queue instead of a pool thread; either way, in the order received and off the receiving thread, so
+        /// that a parser may wait for a reply.</param>
         /// <param name="ignoreUnparsed">A request no parser takes gets no reply instead of a NotSupported one.</param>
         protected MessageDispatcherBase(bool parseOnInvokeQueue, bool ignoreUnparsed)
         {
@@ -176,7 +178,8 @@ namespace SharedLib.Dispatcher
                 }
                 else
                 {
-                    Parse((IConnection)sender, message);
+                    var connection = (IConnection)sender;
+                    _parsing = _parsing.ContinueWith(_ => Parse(connection, message), TaskScheduler.Default);
                 }
             }
             catch (Exception ex)
@@ -209,7 +212,14 @@ namespace SharedLib.Dispatcher
             if (reply.State == OperationState.NotSupported && _ignoreUnparsed)
                 return;
 
-            connection.SendAsync(Serialize(reply)).GetAwaiter().GetResult();
+            try
+            {
+                connection.SendAsync(Serialize(reply)).GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                RaiseDispatcherException(ex);
+            }
         }
 
         private void RaiseDispatcherException(Exception exception) =>
@@ -235,7 +245,16 @@ namespace SharedLib.Dispatcher
 
             public async Task WaitCompleteAsync(CancellationToken cancellationToken = default)
             {
-                var reply = await _reply.Task.WaitAsync(cancellationToken).ConfigureAwait(false);
+                DispatcherMessage reply;
+                try
+                {
+                    reply = await _reply.Task.WaitAsync(cancellationToken).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException)
+                {
+                    _dispatcher._pending.TryRemove(Request.Id, out _);
+                    throw;
+                }
                 switch (reply.State)
                 {
                     case OperationState.NotSupported:
