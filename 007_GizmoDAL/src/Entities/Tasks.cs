@@ -1,8 +1,14 @@
+using MessagePack;
+
 namespace Gizmo.DAL.Entities
 {
     /// <summary>
-    /// The base of the tasks: a junction, a process, a script or a notification.
+    /// The base of the tasks: a junction, a process, a script or a notification. Serialized with its own type's key.
     /// </summary>
+    [Union(0, typeof(TaskJunction))]
+    [Union(1, typeof(TaskProcess))]
+    [Union(2, typeof(TaskScript))]
+    [Union(3, typeof(TaskNotification))]
     public abstract class TaskBase
     {
         public string Name { get; set; }
