@@ -1,7 +1,7 @@
 // Stand-in for the callback filter components Cbprocess, Cbregistry and Cbfilter (third-party drivers, not
 // available): no filter driver is installed here, so the driver status is 0 (not installed), starting a filter
 // fails and no event is ever raised.
-// The components keep what they are given (settings, rules, the runtime licence key property); no key is
+// The components keep what is set on their properties (the runtime licence key among them); no key is
 // checked or accepted.
 namespace callback.CBFSFilter;
 
@@ -23,7 +23,6 @@ public class CbprocessProcessCreationEventArgs : EventArgs
     public int ParentProcessId { get; init; }
     public string ImageFileName { get; init; }
     public string CommandLine { get; init; }
-    public int ResultCode { get; set; }
 }
 
 public class CbprocessProcessTerminationEventArgs : EventArgs
@@ -34,31 +33,23 @@ public class CbprocessProcessTerminationEventArgs : EventArgs
 
 public class CbregistryBeforeOpenKeyEventArgs : EventArgs
 {
-    public string FullName { get; init; }
-    public int DesiredAccess { get; init; }
     public int ResultCode { get; set; }
 }
 
 public class Cbprocess
 {
-    private string productGuid;
-    private readonly Dictionary<int, bool> filteredProcesses = new();
-    private readonly List<string> configuration = new();
-
     public event EventHandler<CbprocessProcessCreationEventArgs> OnProcessCreation;
     public event EventHandler<CbprocessProcessTerminationEventArgs> OnProcessTermination;
 
     public string RuntimeLicense { get; set; }
 
-    public void Initialize(string productGuid) => this.productGuid = productGuid;
+    public void Initialize(string productGuid)
+    {
+    }
 
     public int GetDriverStatus(string productGuid) => FilterDriver.NOT_INSTALLED;
 
-    public string Config(string configurationString)
-    {
-        configuration.Add(configurationString);
-        return string.Empty;
-    }
+    public string Config(string configurationString) => string.Empty;
 
     public void StartFilter(int timeout) => throw FilterDriver.NotInstalled();
 
@@ -67,21 +58,22 @@ public class Cbprocess
         // Nothing was started.
     }
 
-    public void AddFilteredProcessById(int processId, bool includeChildren) => filteredProcesses[processId] = includeChildren;
+    public void AddFilteredProcessById(int processId, bool includeChildren)
+    {
+    }
 }
 
 public class Cbregistry
 {
-    private string productGuid;
-    private readonly List<(string KeyMask, int AccessFlags, long ControlFlags)> rules = new();
-
     public event EventHandler<CbregistryBeforeOpenKeyEventArgs> OnBeforeOpenKey;
 
     public string RuntimeLicense { get; set; }
 
     public CbregistryFilteringOptions FilteringOptions { get; set; }
 
-    public void Initialize(string productGuid) => this.productGuid = productGuid;
+    public void Initialize(string productGuid)
+    {
+    }
 
     public int GetDriverStatus(string productGuid) => FilterDriver.NOT_INSTALLED;
 
@@ -92,13 +84,13 @@ public class Cbregistry
         // Nothing was started.
     }
 
-    public void AddFilterRule(string keyMask, int accessFlags, long controlFlags) => rules.Add((keyMask, accessFlags, controlFlags));
+    public void AddFilterRule(string keyMask, int accessFlags, long controlFlags)
+    {
+    }
 }
 
 public class Cbfilter
 {
-    private string productGuid;
-
     public string RuntimeLicense { get; set; }
 
     public CbfilterFilteringOptions FilteringOptions { get; set; }
@@ -109,7 +101,9 @@ public class Cbfilter
 
     public bool StartMonitoring { get; set; }
 
-    public void Initialize(string productGuid) => this.productGuid = productGuid;
+    public void Initialize(string productGuid)
+    {
+    }
 
     public int GetDriverStatus(string productGuid) => FilterDriver.NOT_INSTALLED;
 
