@@ -23,11 +23,7 @@ public interface IHostWindow
 {
     nint Handle { get; }
 
-    bool WaitForWebViewInit(TimeSpan timeSpan);
-
     bool IsWebViewProcessId(int processId);
-
-    IEnumerable<int> GetWebViewProcessIds();
 }
 
 public interface INotificationsHost
@@ -38,11 +34,5 @@ public interface IInputLanguageService
 {
     IEnumerable<CultureInfo> AvailableInputLanguages { get; }
 
-    CultureInfo CurrentInputLanguage { get; }
-
     event EventHandler<EventArgs> LangauageChange;
-
-    CultureInfo GetLanguage(string twoLetterISOLanguageName);
-
-    Task SetCurrentInputLanguageAsync(CultureInfo currentInputLanguage);
 }
