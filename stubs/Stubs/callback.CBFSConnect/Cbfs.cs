@@ -86,17 +86,12 @@ public class Cbfs
 
     public void Raise(CbfsGetVolumeSizeEventArgs e) => OnGetVolumeSize?.Invoke(this, e);
     public void Raise(CbfsGetVolumeLabelEventArgs e) => OnGetVolumeLabel?.Invoke(this, e);
-    public void Raise(CbfsSetVolumeLabelEventArgs e) => OnSetVolumeLabel?.Invoke(this, e);
-    public void Raise(CbfsGetVolumeIdEventArgs e) => OnGetVolumeId?.Invoke(this, e);
     public void Raise(CbfsCreateFileEventArgs e) => OnCreateFile?.Invoke(this, e);
     public void Raise(CbfsOpenFileEventArgs e) => OnOpenFile?.Invoke(this, e);
     public void Raise(CbfsCloseFileEventArgs e) => OnCloseFile?.Invoke(this, e);
-    public void Raise(CbfsGetFileInfoEventArgs e) => OnGetFileInfo?.Invoke(this, e);
     public void Raise(CbfsEnumerateDirectoryEventArgs e) => OnEnumerateDirectory?.Invoke(this, e);
     public void Raise(CbfsCloseDirectoryEnumerationEventArgs e) => OnCloseDirectoryEnumeration?.Invoke(this, e);
     public void Raise(CbfsSetAllocationSizeEventArgs e) => OnSetAllocationSize?.Invoke(this, e);
-    public void Raise(CbfsSetFileSizeEventArgs e) => OnSetFileSize?.Invoke(this, e);
-    public void Raise(CbfsSetFileAttributesEventArgs e) => OnSetFileAttributes?.Invoke(this, e);
     public void Raise(CbfsCanFileBeDeletedEventArgs e) => OnCanFileBeDeleted?.Invoke(this, e);
     public void Raise(CbfsDeleteFileEventArgs e) => OnDeleteFile?.Invoke(this, e);
     public void Raise(CbfsRenameOrMoveFileEventArgs e) => OnRenameOrMoveFile?.Invoke(this, e);
