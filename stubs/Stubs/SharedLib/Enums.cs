@@ -60,9 +60,11 @@ namespace SharedLib
         Accepted,
         Completed,
         Canceled,
-        ORDERED_STARTED,
-        ORDERED_REJECTED,
-        ORDER_TIMEDOUT,
+        // The server's names for the same states: a started order is accepted, a rejected one canceled, and a
+        // time-out (notified only for a started order) completes it.
+        ORDERED_STARTED = Accepted,
+        ORDERED_REJECTED = Canceled,
+        ORDER_TIMEDOUT = Completed,
     }
 
     [Flags]
