@@ -43,7 +43,12 @@ namespace SharedLib.Configuration
 
         public string HostGroupName { get => GetValue<string>(); set => SetValue(value); }
 
-        public ConnectionSettings Connection { get => GetValue<ConnectionSettings>(); set => SetValue(value); }
+        /// <summary>
+        /// The client's own connection settings (from the registry or the server's announcement): not a setting
+        /// value, so settings taken in from the server or the cache leave it as it is.
+        /// </summary>
+        [JsonIgnore]
+        public ConnectionSettings Connection { get; set; } = new ConnectionSettings();
 
         public DateTime? UnlockTime { get => GetValue<DateTime?>(); set => SetValue(value); }
 
@@ -106,7 +111,6 @@ namespace SharedLib.Configuration
             }
             Default(nameof(DataPath), GetRegistryDataPath() ?? DefaultDataPath);
             Default(nameof(PluginsPath), Path.Combine(AppContext.BaseDirectory, "Plugins"));
-            Default(nameof(Connection), new ConnectionSettings());
             Default(nameof(TimeNotifications), new List<TimeNotification>());
             Default(nameof(Tasks), new List<SharedLib.Tasks.Task>());
             Default(nameof(Plugins), new List<string>());
