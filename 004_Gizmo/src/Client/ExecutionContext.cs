@@ -5,6 +5,7 @@ using SharedLib.Applications;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -153,6 +154,7 @@ public class ExecutionContext : Gizmo.Client.IAppExeExecutionContext
 
             ct.ThrowIfCancellationRequested();
             SetState(ContextExecutionState.Starting);
+            ProcessTasks(false);
             var path = Expand(Executable.ExecutablePath);
             var process = new Process
             {
@@ -192,7 +194,32 @@ public class ExecutionContext : Gizmo.Client.IAppExeExecutionContext
     {
         // A released or destroyed context, or a process a later run replaced, reports nothing.
         if (process == _process && IsAlive)
+        {
+            ProcessTasks(true);
             SetState(ContextExecutionState.Exited, process.ExitCode);
+        }
+    }
+
+    /// <summary>
+    /// Runs the executable's own tasks before its process starts, or terminates them once it has ended; a failing task
+    /// is logged and the launch goes on.
+    /// </summary>
+    private void ProcessTasks(bool terminate)
+    {
+        foreach (var task in Executable.Tasks.Where(t => t.ActivationType == ActivationType.Executable))
+        {
+            try
+            {
+                if (terminate)
+                    task.Terminate();
+                else
+                    task.Execute();
+            }
+            catch (Exception ex)
+            {
+                _client.LogAddError($"Task {task.TaskName} {(terminate ? "termination" : "execution")} failed. Executable {Executable.ExecutableName}", ex, LogCategories.Task);
+            }
+        }
     }
 
     private void SetState(ContextExecutionState state, object stateObject = null)
