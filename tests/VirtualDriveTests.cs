@@ -100,6 +100,26 @@ namespace Tests
             drive.Unmount(false);
         }
 
+        [Fact]
+        public void RestartedListingClosesTheContextItReplaces()
+        {
+            File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(folder, "b.txt"), "b");
+            var drive = new VirtualDrive(new IcyDirectoryInfo(folder));
+            drive.AddMountPoint(folder + "-e");
+            drive.Mount();
+            var cbfs = Cbfs.GetByMountingPoint(folder + "-e");
+            var list = new CbfsEnumerateDirectoryEventArgs { DirectoryName = @"\", Mask = "*" };
+            cbfs.Raise(list);
+            var replaced = (IEnumerationContext)GCHandle.FromIntPtr(list.EnumerationContext).Target;
+            list.Restart = true;
+            cbfs.Raise(list);
+            Assert.True(list.FileFound);
+            Assert.Null(replaced.FindNextEntry());  // closed, though one entry was left
+            cbfs.Raise(new CbfsCloseDirectoryEnumerationEventArgs { EnumerationContext = list.EnumerationContext });
+            drive.Unmount(false);
+        }
+
         private static IntPtr Create(Cbfs cbfs, string name, int attributes)
         {
             var e = new CbfsCreateFileEventArgs { FileName = name, Attributes = attributes };

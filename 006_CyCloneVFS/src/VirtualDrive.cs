@@ -509,6 +509,12 @@ public class VirtualDrive : VirtualDriveBase
         string mask = (string.IsNullOrWhiteSpace(e.Mask) ? "*" : e.Mask);
         enumerationContext = directory.GetEnumerationContext(mask);
         var gc = System.Runtime.InteropServices.GCHandle.Alloc(enumerationContext);
+        // A restart replaces the saved context, so its handle is freed and it is closed.
+        if (e.EnumerationContext != IntPtr.Zero && FromIntPtr(e.EnumerationContext).Target is IEnumerationContext previousContext)
+        {
+          FromIntPtr(e.EnumerationContext).Free();
+          previousContext.Close();
+        }
         // This handle stays allocated until OnCloseDirectoryEnumeration frees it.
         e.EnumerationContext = (IntPtr)gc;
       }
@@ -518,9 +524,10 @@ public class VirtualDrive : VirtualDriveBase
       {
         nextEntry = enumerationContext.FindNextEntry();
       }
-      catch
+      catch (Exception ex)
       {
         nextEntry = null;
+        e.ResultCode = ParseNativeError(ex);
       }
 
       if (nextEntry is not null)

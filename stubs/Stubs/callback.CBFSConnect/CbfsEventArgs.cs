@@ -95,6 +95,7 @@ public class CbfsEnumerateDirectoryEventArgs : EventArgs
     public long Size { get; set; }
     public long AllocationSize { get; set; }
     public long Attributes { get; set; }
+    public int ResultCode { get; set; }
 }
 
 public class CbfsCloseDirectoryEnumerationEventArgs : EventArgs
