@@ -248,6 +248,7 @@ namespace GizmoShell
                             // Create managed object for IShellFolder;
                             // Get IQueryInfo interface of specified file.
                             objShellFolder = (IShellFolder)Marshal.GetTypedObjectForIUnknown(pShellFolder, typeof(IShellFolder));
+                            Marshal.Release(pShellFolder);
                             if (objShellFolder != null)
                             {
                                 objShellFolder.GetUIObjectOf(IntPtr.Zero,
@@ -272,6 +273,7 @@ namespace GizmoShell
                         // Create managed object for IShellFolder;
                         // Get IQueryInfo interface of specified file.
                         objShellFolder = (IShellFolder)Marshal.GetTypedObjectForIUnknown(pShellFolder, typeof(IShellFolder));
+                        Marshal.Release(pShellFolder);
                         if (objShellFolder != null)
                         {
                             objShellFolder.GetUIObjectOf(IntPtr.Zero, 1, new IntPtr[] { Pidl }, ref Shlwapi.IID_IQueryInfo, IntPtr.Zero, out pQuery);
@@ -283,6 +285,7 @@ namespace GizmoShell
                 {
                     IQueryInfo objQuery = (IQueryInfo)Marshal.GetTypedObjectForIUnknown(pQuery,
                         typeof(IQueryInfo));
+                    Marshal.Release(pQuery);
                     string tip = null;
                     // The fast tip is tried first, and the slow tip is requested only when it
                     // comes back blank.
@@ -296,6 +299,10 @@ namespace GizmoShell
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(objQuery);
                     // Show tip text
                     this.toolTip = tip;
+                }
+                else if (objShellFolder != null)
+                {
+                    Marshal.ReleaseComObject(objShellFolder);
                 }
                 // Returns the last tip found, or the cached value when no IQueryInfo could be
                 // obtained.
@@ -548,6 +555,11 @@ namespace GizmoShell
             if (pidl == IntPtr.Zero)
             {
                 throw new Exception("Invalid PIDL specified.");
+            }
+            // The shell-allocated PIDL that a new one replaces is freed.
+            if (Pidl != IntPtr.Zero && Pidl != pidl)
+            {
+                Marshal.FreeCoTaskMem(Pidl);
             }
             Pidl = pidl;
             var info = new SHFILEINFO();

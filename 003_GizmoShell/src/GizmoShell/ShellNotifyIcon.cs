@@ -394,15 +394,15 @@ namespace GizmoShell
 
             if ((iconData.uFlags & FlagState) == FlagState)
             {
-                // A state bit only counts when it is set in both the state and the mask. These
-                // flags are never cleared here, so once hidden or shared an icon stays so.
-                if ((iconData.dwState & StateHidden) == StateHidden && (iconData.dwStateMask & StateHidden) == StateHidden)
+                // A state bit only counts when it is set in the mask; the state then sets or clears
+                // it, so a hidden or shared icon can be shown or unshared again.
+                if ((iconData.dwStateMask & StateHidden) == StateHidden)
                 {
-                    IsHidden = true;
+                    IsHidden = (iconData.dwState & StateHidden) == StateHidden;
                 }
-                if ((iconData.dwState & StateShared) == StateShared && (iconData.dwStateMask & StateShared) == StateShared)
+                if ((iconData.dwStateMask & StateShared) == StateShared)
                 {
-                    IsShared = true;
+                    IsShared = (iconData.dwState & StateShared) == StateShared;
                 }
             }
             if ((iconData.uFlags & FlagGuid) == FlagGuid)
@@ -447,11 +447,19 @@ namespace GizmoShell
                 {
                     IsStandartToolTip = true;
                 }
-                // A balloon with text is reported to the owner with lParam 1026 and then counted
-                // as visible, which enables the close notification in PopUpClose.
+                // A balloon with text is reported to the owner as event 1026 (in the version 4
+                // layout for version 4 icons) and then counted as visible, which enables the close
+                // notification in PopUpClose.
                 if (!string.IsNullOrWhiteSpace(Info))
                 {
-                    User32.PostMessage(Hwnd, CallBackMessage, new IntPtr(Id), new IntPtr(1026));
+                    if (Version == 4)
+                    {
+                        User32.PostMessage(Hwnd, CallBackMessage, IntPtr.Zero, Macros.MakeLParam(1026, (int)Id));
+                    }
+                    else
+                    {
+                        User32.PostMessage(Hwnd, CallBackMessage, new IntPtr(Id), new IntPtr(1026));
+                    }
                     PopupVisible = true;
                 }
             }
