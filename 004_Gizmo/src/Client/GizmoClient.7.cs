@@ -653,6 +653,13 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
                 return;
             }
 
+            // An announcement is unauthenticated, so it may only supply a server while the client
+            // has none of its own (from the registry or an earlier announcement).
+            if (Settings.Connection.IsInitialized)
+            {
+                return;
+            }
+
             var buffer = args.Buffer;
             if (buffer == null)
             {

@@ -240,7 +240,7 @@ namespace Client
             }
 
             // UDP requests are ignored while the initial registry-based connection attempt runs.
-            // They are accepted again once it finishes or is skipped.
+            // They are accepted again once it finishes or is skipped, as long as no server is set.
             IgnoreUdpRequests = true;
 
             Initialize();
