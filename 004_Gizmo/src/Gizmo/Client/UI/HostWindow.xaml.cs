@@ -118,7 +118,8 @@ public partial class HostWindow : Window, IHostWindow
             return Enumerable.Empty<int>();
         }
 
-        return Dispatcher.Invoke(() => _coreWebViewEnvironment.GetProcessInfos().Select(info => info.ProcessId).ToList());
+        // Read again on the dispatcher thread, where a retry may have cleared it meanwhile.
+        return Dispatcher.Invoke(() => _coreWebViewEnvironment?.GetProcessInfos().Select(info => info.ProcessId).ToList()) ?? Enumerable.Empty<int>();
     }
 
     #region Private methods
@@ -246,8 +247,8 @@ public partial class HostWindow : Window, IHostWindow
             }
         }
 
-        // Runs after success and after failure alike, so the window always moves the last web view
-        // into its own content and signals completion.
+        // Runs after success and after failure alike; only a web view that started becomes the
+        // window's content and signals completion, a failed one was disposed.
         try
         {
             if (!initSuccess)
@@ -263,10 +264,13 @@ public partial class HostWindow : Window, IHostWindow
             // one parent.
             _TEMP.Content = null;
 
-            Content = _blazorWebView;
-            _isInitialized = true;
+            if (initSuccess)
+            {
+                Content = _blazorWebView;
+                _isInitialized = true;
 
-            _hostInitCompleteTask.SetResult();
+                _hostInitCompleteTask.SetResult();
+            }
         }
         catch (Exception ex)
         {
@@ -295,6 +299,13 @@ public partial class HostWindow : Window, IHostWindow
             return;
         }
 
+        // Creation properties apply only when set before the core web view is created.
+        blazorWebView.WebView.CreationProperties = new Microsoft.Web.WebView2.Wpf.CoreWebView2CreationProperties
+        {
+            IsInPrivateModeEnabled = true,
+            UserDataFolder = WebViewUserDataPath
+        };
+
         blazorWebView.WebView.CoreWebView2InitializationCompleted += (object webViewSender, CoreWebView2InitializationCompletedEventArgs args) =>
         {
             if (webViewSender is not Microsoft.Web.WebView2.Wpf.WebView2 webView)
@@ -310,12 +321,6 @@ public partial class HostWindow : Window, IHostWindow
                 _coreWebViewEnvironment = webView.CoreWebView2.Environment;
                 webView.CoreWebView2.ProcessFailed += OnCoreWebViewProcessFailed;
                 webView.DefaultBackgroundColor = System.Drawing.Color.Black;
-                // These creation properties are assigned after the core web view already exists.
-                webView.CreationProperties = new Microsoft.Web.WebView2.Wpf.CoreWebView2CreationProperties
-                {
-                    IsInPrivateModeEnabled = true,
-                    UserDataFolder = WebViewUserDataPath
-                };
 
                 webView.CoreWebView2.Settings.AreBrowserAcceleratorKeysEnabled = false;
                 webView.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
