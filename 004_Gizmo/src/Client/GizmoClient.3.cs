@@ -761,22 +761,27 @@ namespace Client
             await _executionContextLock.WaitAsync(cancellationToken).ConfigureAwait(false);
             try
             {
-                var contexts = _executionContexts?.Values;
+                // The contexts are copied under the ExecutionContexts monitor that writers take.
+                ICollection<ExecutionContext> contexts;
+                lock (ExecutionContexts)
+                {
+                    contexts = ExecutionContexts.Values.ToList();
+                }
                 // Only contexts whose executable lacks the TimeBasedCost option are killed. The
                 // list is copied so that changes to the dictionary do not break the loop.
                 foreach (var item in contexts?.Where(context => !context.Executable.Options.HasFlag(ExecutableOptionType.TimeBasedCost)).ToList() ?? Enumerable.Empty<ExecutionContext>())
                 {
                     try
                     {
-                        // A cancellation thrown here is caught and logged by the catch below, so
-                        // it skips only the current context and the loop goes on.
+                        // A cancellation thrown here passes the catch below, ending the loop and
+                        // reaching the caller.
                         cancellationToken.ThrowIfCancellationRequested();
                         // An ArgumentException from Abort is ignored so that Kill still runs.
                         try { if (!item.IsAborting) item.Abort(true); } catch (ArgumentException) { }
                         item.Kill();
                         continue;
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (ex is not OperationCanceledException)
                     {
                         Logger.LogError(ex, "Error killing execution context.");
                     }
@@ -802,25 +807,27 @@ namespace Client
             await _executionContextLock.WaitAsync(ct).ConfigureAwait(false);
             try
             {
-                // This reads the dictionary under _executionContextLock and not under the
-                // ExecutionContexts monitor that GetExecutionContext and DestroyExecutionContext
-                // take.
-                var keys = _executionContexts?.Keys;
-                if (keys != null)
+                // This reads the dictionary under the ExecutionContexts monitor that
+                // GetExecutionContext and DestroyExecutionContext take.
+                lock (ExecutionContexts)
                 {
-                    foreach (var key in keys)
+                    var keys = _executionContexts?.Keys;
+                    if (keys != null)
                     {
-                        if (_executionContexts.TryGetValue(key, out var context))
+                        foreach (var key in keys)
                         {
-                            // Contexts that have ended or never started are collected for removal
-                            // and are not counted.
-                            if (context.IsEnded || !context.IsStarted)
+                            if (_executionContexts.TryGetValue(key, out var context))
                             {
-                                removeList.Add(key);
-                            }
-                            else
-                            {
-                                list.Add(key);
+                                // Contexts that have ended or never started are collected for removal
+                                // and are not counted.
+                                if (context.IsEnded || !context.IsStarted)
+                                {
+                                    removeList.Add(key);
+                                }
+                                else
+                                {
+                                    list.Add(key);
+                                }
                             }
                         }
                     }

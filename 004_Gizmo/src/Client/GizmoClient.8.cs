@@ -43,12 +43,17 @@ public sealed partial class GizmoClient : NetworkBase, IClient, IProcessMonitor,
             bool isNotCallingExecutable(ExecutionContext context)
                 => context.Executable.ID != callingExecutableId;
 
-            // A null context map counts as zero programs.
-            int result = this._executionContexts?
-                .Values
-                .Where(isNotCallingExecutable)
-                .Where(static cx => cx.Executable.Options.HasFlag(ExecutableOptionType.TransferChargingStateControl) is false && cx.IsAlive || cx.IsExecuting)
-                .Count() ?? 0;
+            // A null context map counts as zero programs. The map is read under the
+            // ExecutionContexts monitor that writers take.
+            int result;
+            lock (ExecutionContexts)
+            {
+                result = this._executionContexts?
+                    .Values
+                    .Where(isNotCallingExecutable)
+                    .Where(static cx => cx.Executable.Options.HasFlag(ExecutableOptionType.TransferChargingStateControl) is false && (cx.IsAlive || cx.IsExecuting))
+                    .Count() ?? 0;
+            }
 
             return result;
         }
