@@ -10,6 +10,13 @@ namespace Gizmo.Client.Logging
         private const string DEBUG_STRING = "DEBUG";
         private const string RELEASE_STRING = "RELEASE";
 
+        static BuildTypeEnricher()
+        {
+#if DEBUG
+            IS_DEBUG_BUILD = true;
+#endif
+        }
+
         /// <summary>
         /// The label is one of the two constants, picked from the static flag.
         /// </summary>

@@ -47,14 +47,15 @@ namespace Gizmo.Client.UI
         public event EventHandler<EventArgs> LangauageChange;
 
         /// <summary>
-        /// Matches the two-letter code case-sensitively and returns null when no language matches.
+        /// Matches the two-letter code case-sensitively and returns null when no language matches or no
+        /// application is running.
         /// </summary>
         public CultureInfo? GetLanguage(string twoLetterISOLanguageName)
-            => AvailableInputLanguages.Where(l => l.TwoLetterISOLanguageName == twoLetterISOLanguageName).FirstOrDefault();
+            => AvailableInputLanguages?.Where(l => l.TwoLetterISOLanguageName == twoLetterISOLanguageName).FirstOrDefault();
 
         public async Task SetCurrentInputLanguageAsync(CultureInfo? currentInputLanguage)
         {
-            await Application.Current?.Dispatcher?.InvokeAsync(() => InputLanguageManager.Current.CurrentInputLanguage = currentInputLanguage);
+            await (Application.Current?.Dispatcher?.InvokeAsync(() => InputLanguageManager.Current.CurrentInputLanguage = currentInputLanguage)?.Task ?? Task.CompletedTask);
             // A failed notification is only logged; the caller sees no error.
             if (!KeyboardTool.NotifyLanguageChange(currentInputLanguage))
             {
