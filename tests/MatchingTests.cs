@@ -9,8 +9,8 @@ namespace Tests
         {
             const string input = "Cat\ncat";
             // Singleline wins over Multiline, so ^...$ cannot match a single line.
-            Assert.False(new TextMatching.PatternMatcher("^cat$", TextMatching.PatternMatcher.SingleLineFlag | TextMatching.PatternMatcher.MultiLineFlag).Match(input)._lk());
-            Assert.Equal("dog\ndog", new TextMatching.PatternMatcher("^cat$", TextMatching.PatternMatcher.MultiLineFlag | TextMatching.PatternMatcher.IgnoreCaseFlag).Match(input)._5f("dog"));
+            Assert.False(new TextMatching.PatternMatcher("^cat$", TextMatching.PatternMatcher.SingleLineFlag | TextMatching.PatternMatcher.MultiLineFlag).Match(input).HasMatches());
+            Assert.Equal("dog\ndog", new TextMatching.PatternMatcher("^cat$", TextMatching.PatternMatcher.MultiLineFlag | TextMatching.PatternMatcher.IgnoreCaseFlag).Match(input).ReplaceAll("dog"));
             Assert.Equal("a<1>b<2>", TextMatching.PatternMatcher.Replace("a1b2", @"(\d)", "<$1>"));
             Assert.Same(input, TextMatching.PatternMatcher.Replace(input, "CAT", "dog"));
         }

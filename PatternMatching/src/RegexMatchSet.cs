@@ -10,8 +10,8 @@ namespace PatternMatching
     {
         public RegexMatchSet(string input, MatchCollection matches) : base(input, matches) { }
 
-        public bool _jM() { return _lk(); }
+        public bool _jM() { return HasMatches(); }
 
-        public string _Rb(string replacement) { return _5f(replacement); }
+        public string _Rb(string replacement) { return ReplaceAll(replacement); }
     }
 }

@@ -14,7 +14,7 @@ string pattern = args[0], input = args[2], replacement = args[3];
 int flags = int.Parse(args[1]);
 
 var matcher = new PatternMatcher(pattern, flags);
-Console.WriteLine($"PatternMatcher: matched {matcher.IsMatch(input)}, replaced: {matcher.Match(input)._5f(replacement)}");
+Console.WriteLine($"PatternMatcher: matched {matcher.IsMatch(input)}, replaced: {matcher.Match(input).ReplaceAll(replacement)}");
 
 var regexPattern = new RegexPattern(pattern, flags);
 Console.WriteLine($"RegexPattern: matched {regexPattern.IsMatch(input)}, replaced: {regexPattern.Matches(input)._Rb(replacement)}");

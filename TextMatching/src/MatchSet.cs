@@ -19,7 +19,7 @@ internal class MatchSet
     /// <summary>
     /// Whether the pattern matched anywhere in the input.
     /// </summary>
-    public bool _lk()
+    public bool HasMatches()
     {
         return matches.Count > 0;
     }
@@ -27,7 +27,7 @@ internal class MatchSet
     /// <summary>
     /// The input with every match replaced; the replacement may name groups as in Regex.Replace.
     /// </summary>
-    public string _5f(string? replacement)
+    public string ReplaceAll(string? replacement)
     {
         System.Text.StringBuilder result = new();
         int last = 0;

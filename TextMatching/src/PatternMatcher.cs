@@ -15,7 +15,7 @@ internal class PatternMatcher
     private System.Text.RegularExpressions.RegexOptions options;
 
     public PatternMatcher(string? pattern)
-        : this(pattern, 0)
+        : this(pattern, NoFlags)
     {
     }
 
@@ -29,15 +29,15 @@ internal class PatternMatcher
         options = System.Text.RegularExpressions.RegexOptions.None;
         // Singleline takes precedence, so with flags 3 MultiLineFlag is ignored and only
         // Singleline is applied.
-        if ((flags & 1) == 1)
+        if ((flags & SingleLineFlag) == SingleLineFlag)
         {
             options |= System.Text.RegularExpressions.RegexOptions.Singleline;
         }
-        else if ((flags & 2) == 2)
+        else if ((flags & MultiLineFlag) == MultiLineFlag)
         {
             options |= System.Text.RegularExpressions.RegexOptions.Multiline;
         }
-        if ((flags & 4) == 4)
+        if ((flags & IgnoreCaseFlag) == IgnoreCaseFlag)
         {
             options |= System.Text.RegularExpressions.RegexOptions.IgnoreCase;
         }
@@ -64,14 +64,14 @@ internal class PatternMatcher
 
     public static string? Replace(string? input, string? pattern, string? replacement)
     {
-        PatternMatcher matcher = new(pattern, 0);
+        PatternMatcher matcher = new(pattern, NoFlags);
         MatchSet matches = matcher.Match(input);
         // With no match, the input is returned as passed.
-        if (!matches._lk())
+        if (!matches.HasMatches())
         {
             return input;
         }
-        return matches._5f(replacement);
+        return matches.ReplaceAll(replacement);
     }
 }
 #nullable restore
