@@ -19,8 +19,8 @@ namespace Tests
         public void RegexPatternAppliesFlagsAndReplaces()
         {
             const string input = "Cat\ncat";
-            Assert.False(new PatternMatching.RegexPattern("^cat$", PatternMatching.RegexPattern.SingleLineFlag | PatternMatching.RegexPattern.MultiLineFlag).Matches(input)._jM());
-            Assert.Equal("dog\ndog", new PatternMatching.RegexPattern("^cat$", PatternMatching.RegexPattern.MultiLineFlag | PatternMatching.RegexPattern.IgnoreCaseFlag).Matches(input)._Rb("dog"));
+            Assert.False(new PatternMatching.RegexPattern("^cat$", PatternMatching.RegexPattern.SingleLineFlag | PatternMatching.RegexPattern.MultiLineFlag).Matches(input).HasMatches());
+            Assert.Equal("dog\ndog", new PatternMatching.RegexPattern("^cat$", PatternMatching.RegexPattern.MultiLineFlag | PatternMatching.RegexPattern.IgnoreCaseFlag).Matches(input).ReplaceAll("dog"));
             Assert.Same(input, PatternMatching.RegexPattern.Replace(input, "CAT", "dog"));
         }
     }

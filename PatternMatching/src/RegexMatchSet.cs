@@ -9,9 +9,5 @@ namespace PatternMatching
     class RegexMatchSet : MatchSet
     {
         public RegexMatchSet(string input, MatchCollection matches) : base(input, matches) { }
-
-        public bool _jM() { return HasMatches(); }
-
-        public string _Rb(string replacement) { return ReplaceAll(replacement); }
     }
 }

@@ -10,22 +10,22 @@ namespace PatternMatching
                  IgnoreCaseFlag = 0x04;
 
         RegexOptions options;
-        public RegexPattern(string pattern) : this(pattern, 0) { }
+        public RegexPattern(string pattern) : this(pattern, NoFlags) { }
         private string patternText = "";
         public RegexPattern(string pattern, int flags)
         {
             options = RegexOptions.None;
             // With both SingleLineFlag and MultiLineFlag set (flags 0x03), only Singleline
             // applies, because of the else-if.
-            if ((flags & 0x01) == 0x01)
+            if ((flags & SingleLineFlag) == SingleLineFlag)
             {
                 options |= RegexOptions.Singleline;
             }
-            else if ((flags & 0x02) == 0x02)
+            else if ((flags & MultiLineFlag) == MultiLineFlag)
             {
                 options |= RegexOptions.Multiline;
             }
-            if ((flags & 0x04) == 0x04)
+            if ((flags & IgnoreCaseFlag) == IgnoreCaseFlag)
             {
                 options |= RegexOptions.IgnoreCase;
             }
@@ -49,13 +49,13 @@ namespace PatternMatching
         public static string Replace(string input, string pattern, string replacement)
         {
             // Uses no flags, so matching here is case-sensitive and dot does not match newlines.
-            RegexPattern regexPattern = new RegexPattern(pattern, 0);
+            RegexPattern regexPattern = new RegexPattern(pattern, NoFlags);
             RegexMatchSet matchSet = regexPattern.Matches(input);
-            if (!matchSet._jM())
+            if (!matchSet.HasMatches())
             {
                 return input;
             }
-            return matchSet._Rb(replacement);
+            return matchSet.ReplaceAll(replacement);
         }
     }
 }

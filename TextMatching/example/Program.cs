@@ -17,5 +17,5 @@ var matcher = new PatternMatcher(pattern, flags);
 Console.WriteLine($"PatternMatcher: matched {matcher.IsMatch(input)}, replaced: {matcher.Match(input).ReplaceAll(replacement)}");
 
 var regexPattern = new RegexPattern(pattern, flags);
-Console.WriteLine($"RegexPattern: matched {regexPattern.IsMatch(input)}, replaced: {regexPattern.Matches(input)._Rb(replacement)}");
+Console.WriteLine($"RegexPattern: matched {regexPattern.IsMatch(input)}, replaced: {regexPattern.Matches(input).ReplaceAll(replacement)}");
 return 0;
