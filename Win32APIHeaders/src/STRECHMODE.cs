@@ -13,6 +13,6 @@ namespace Win32API.Headers
         WHITEONBLACK = 2,
         COLORONCOLOR = 3,
         HALFTONE = 4,
-        MAXSTRETCHBLTMODE = 4
+        MAXSTRETCHBLTMODE = HALFTONE
     }
 }

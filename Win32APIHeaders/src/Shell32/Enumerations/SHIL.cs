@@ -13,6 +13,6 @@ namespace Win32API.Headers.Shell32.Enumerations
         /// <summary>
         /// SHIL_LAST equals SHIL_JUMBO, the last valid index.
         /// </summary>
-        SHIL_LAST = 4
+        SHIL_LAST = SHIL_JUMBO
     }
 }
