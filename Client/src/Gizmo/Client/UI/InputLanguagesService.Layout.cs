@@ -32,9 +32,9 @@ namespace Gizmo.Client.UI
                 if (!GetGUIThreadInfo(0, ref info) || info.hwndFocus == nint.Zero)
                     return;
 
-                _webViewWindowClassName.Clear();
-                GetClassName(info.hwndFocus, _webViewWindowClassName, _webViewWindowClassName.Capacity);
-                if (_webViewWindowClassName.ToString() != WEB_VIEW_WINDOW_CLASS_NAME)
+                _focusedWindowClassName.Clear();
+                GetClassName(info.hwndFocus, _focusedWindowClassName, _focusedWindowClassName.Capacity);
+                if (_focusedWindowClassName.ToString() != WEB_VIEW_WINDOW_CLASS_NAME)
                     return;
 
                 uint threadId = Win32API.Modules.User32.GetWindowThreadProcessId(info.hwndFocus, out int processId);

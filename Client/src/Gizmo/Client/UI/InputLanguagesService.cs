@@ -20,7 +20,7 @@ namespace Gizmo.Client.UI
         private readonly IServiceProvider _serviceProvider;
         private nint _currentKeyboardLayout = nint.Zero;
         private readonly object _lock = new object();
-        private readonly StringBuilder _webViewWindowClassName = new StringBuilder(256);
+        private readonly StringBuilder _focusedWindowClassName = new StringBuilder(256);
 
         public InputLanguagesService(ILogger<InputLanguagesService> logger, IServiceProvider serviceProvider)
         {
