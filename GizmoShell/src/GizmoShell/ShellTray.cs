@@ -511,7 +511,7 @@ namespace GizmoShell
                 {
                     if (icon.Id == id)
                     {
-                        if (((IntPtr)icon.Hwnd).ToInt32() == hwnd.ToInt32())
+                        if (icon.Hwnd.ToInt32() == hwnd.ToInt32())
                         {
                             return true;
                         }
@@ -530,7 +530,7 @@ namespace GizmoShell
                 {
                     if (icon.Id == id)
                     {
-                        if (((IntPtr)icon.Hwnd).ToInt32() == hwnd.ToInt32())
+                        if (icon.Hwnd.ToInt32() == hwnd.ToInt32())
                         {
                             return icon;
                         }
@@ -559,7 +559,7 @@ namespace GizmoShell
         /// </summary>
         IntPtr HandleAppBarrMessage(COPYDATASTRUCT data)
         {
-            uint dataSize = (uint)data.cbData;
+            uint dataSize = data.cbData;
             IntPtr result = (IntPtr)1;
             ABM message = ABM.ABM_ACTIVATE;
             IntPtr sharedMemoryHandle = IntPtr.Zero;
@@ -602,7 +602,7 @@ namespace GizmoShell
                     }
                 case ABM.ABM_GETSTATE:
                     {
-                        result = (IntPtr)2;
+                        result = (IntPtr)ABS.ABS_ALWAYSONTOP;
                         break;
                     }
                 case ABM.ABM_WINDOWPOSCHANGED:
@@ -694,7 +694,7 @@ namespace GizmoShell
         IntPtr HandleTrayMessage(COPYDATASTRUCT data)
         {
             ICONDATA iconData = new ICONDATA();
-            long dataSize = (long)data.cbData;
+            long dataSize = data.cbData;
             // The first 8 bytes of the payload are a header, with the NIM command at offset 4. The
             // notify-icon data starts at offset 8. The base structure is read first only to learn
             // cbSize, so at least 8 + sizeof(NID_BASE) bytes must be present before anything is
@@ -795,7 +795,7 @@ namespace GizmoShell
         /// </summary>
         IntPtr HandleIconIdentifierMessage(COPYDATASTRUCT data)
         {
-            if (data.lpData == IntPtr.Zero || (long)data.cbData < Marshal.SizeOf(typeof(NOTIFYICONIDENTIFIER)))
+            if (data.lpData == IntPtr.Zero || data.cbData < Marshal.SizeOf(typeof(NOTIFYICONIDENTIFIER)))
             {
                 return IntPtr.Zero;
             }
@@ -873,7 +873,7 @@ namespace GizmoShell
         /// </summary>
         int MakeLong(int lowPart, int highPart)
         {
-            return (int)(lowPart | (highPart << 16));
+            return lowPart | (highPart << 16);
         }
 
         /// <summary>
@@ -884,9 +884,9 @@ namespace GizmoShell
         {
             lock (opLock)
             {
-                foreach (Process handle in Processes.ToArray())
+                foreach (Process process in Processes.ToArray())
                 {
-                    DetachProcessExit(handle);
+                    DetachProcessExit(process);
                 }
             }
 
@@ -1006,7 +1006,7 @@ namespace GizmoShell
 
         IntPtr Shell_TrayWnd_WndProc(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam)
         {
-            WM eMsg = (WM)(int)msg;
+            WM eMsg = (WM)msg;
 
             #region handling other windows messages
             #region Create
