@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Interop;
 using System.Windows.Media;
+using Win32API.Headers.Shell32.Enumerations;
 using Win32API.Headers.ShellApi.Structures;
 using Win32API.Headers.WinUser.Macros;
 using Win32API.Modules;
@@ -374,8 +375,7 @@ namespace GizmoShell
                     {
                         if (iconData.hIcon != 0)
                         {
-                            ImageSource icon2 = Imaging.CreateBitmapSourceFromHIcon(new IntPtr(iconData.hIcon), System.Windows.Int32Rect.Empty, null);
-                            Icon = icon2;
+                            Icon = Imaging.CreateBitmapSourceFromHIcon(new IntPtr(iconData.hIcon), System.Windows.Int32Rect.Empty, null);
                         }
                     }
                     catch (Exception ex)
@@ -420,8 +420,7 @@ namespace GizmoShell
                 {
                     try
                     {
-                        ImageSource icon2 = Imaging.CreateBitmapSourceFromHIcon(new IntPtr(iconData.hBalloonIcon), System.Windows.Int32Rect.Empty, null);
-                        BaloonIcon = icon2;
+                        BaloonIcon = Imaging.CreateBitmapSourceFromHIcon(new IntPtr(iconData.hBalloonIcon), System.Windows.Int32Rect.Empty, null);
                     }
                     catch (System.Runtime.InteropServices.COMException ex)
                     {
@@ -447,18 +446,18 @@ namespace GizmoShell
                 {
                     IsStandartToolTip = true;
                 }
-                // A balloon with text is reported to the owner as event 1026 (in the version 4
+                // A balloon with text is reported to the owner as NIN_BALLOONSHOW (in the version 4
                 // layout for version 4 icons) and then counted as visible, which enables the close
                 // notification in PopUpClose.
                 if (!string.IsNullOrWhiteSpace(Info))
                 {
                     if (Version == 4)
                     {
-                        User32.PostMessage(Hwnd, CallBackMessage, IntPtr.Zero, Macros.MakeLParam(1026, (int)Id));
+                        User32.PostMessage(Hwnd, CallBackMessage, IntPtr.Zero, Macros.MakeLParam((int)NIN.NIN_BALLOONSHOW, (int)Id));
                     }
                     else
                     {
-                        User32.PostMessage(Hwnd, CallBackMessage, new IntPtr(Id), new IntPtr(1026));
+                        User32.PostMessage(Hwnd, CallBackMessage, new IntPtr(Id), new IntPtr((uint)NIN.NIN_BALLOONSHOW));
                     }
                     PopupVisible = true;
                 }
