@@ -252,7 +252,7 @@ namespace GizmoShell
                             if (objShellFolder != null)
                             {
                                 objShellFolder.GetUIObjectOf(IntPtr.Zero,
-                                    1, new IntPtr[] { (IntPtr)pRelative},
+                                    1, new IntPtr[] { pRelative},
                                         ref Shlwapi.IID_IQueryInfo,
                                         IntPtr.Zero,
                                         out pQuery);
@@ -289,7 +289,7 @@ namespace GizmoShell
                     string tip = null;
                     // The fast tip is tried first, and the slow tip is requested only when it
                     // comes back blank.
-                    objQuery.GetInfoTip(0, out tip);
+                    objQuery.GetInfoTip(QITIPF.QITIPF_DEFAULT, out tip);
                     if (string.IsNullOrWhiteSpace(tip))
                     {
                         objQuery.GetInfoTip(QITIPF.QITIPF_USESLOWTIP, out tip);
@@ -563,11 +563,11 @@ namespace GizmoShell
             }
             Pidl = pidl;
             var info = new SHFILEINFO();
-            var infoSizeIn = SHGFI_SYSICONINDEX | SHGFI_DISPLAYNAME | SHGFI_TYPENAME | SHGFI_PIDL | SHGFI_ATTRIBUTES;
+            var infoFlags = SHGFI_SYSICONINDEX | SHGFI_DISPLAYNAME | SHGFI_TYPENAME | SHGFI_PIDL | SHGFI_ATTRIBUTES;
             // SHGFI_PIDL makes the first argument a PIDL rather than a path string. With
             // SHGFI_SYSICONINDEX the return value is the system image list handle, and zero means
             // the call failed.
-            nint h_ImageList = Shell32.SHGetFileInfo(pidl, 0, ref info, (uint)Marshal.SizeOf(info), infoSizeIn);
+            nint h_ImageList = Shell32.SHGetFileInfo(pidl, 0, ref info, (uint)Marshal.SizeOf(info), infoFlags);
             // Populate local memebers with refremce data returned from SHGetFileInfo
             if (h_ImageList != IntPtr.Zero) { IconIndex = info.iIcon; ListHandle = h_ImageList; }
             // These are read even when the call returned zero, in which case they keep whatever

@@ -32,8 +32,7 @@ namespace GizmoShell
                     // the out value at zero.
                     if (procId == processId)
                     {
-                        var info = new WindowInfo(hWnd);
-                        windowList.Add(info);
+                        windowList.Add(new WindowInfo(hWnd));
                     }
                 }
                 return true;
@@ -53,8 +52,7 @@ namespace GizmoShell
                 User32.GetWindowThreadProcessId(hWnd, out procId);
                 if (procId == processId)
                 {
-                    var info = new WindowInfo(hWnd);
-                    windowList.Add(info);
+                    windowList.Add(new WindowInfo(hWnd));
                 }
                 return true;
             }, IntPtr.Zero))
