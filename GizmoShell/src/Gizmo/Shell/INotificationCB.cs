@@ -11,6 +11,6 @@ namespace Gizmo.Shell
         /// return the HRESULT is not seen.
         /// </summary>
         [PreserveSig]
-        void Notify([In] UInt64 nEvent, [In] ref TrayNotifyIcon i);
+        void Notify([In] UInt64 nEvent, [In] ref TrayNotifyIcon icon);
     }
 }

@@ -50,22 +50,22 @@ namespace Gizmo.Shell
     public interface ITrayNotifyWin8
     {
         /// <summary>
-        /// The cookie written to cb is the value later passed to UnregisterCallback.
+        /// The value written to cookie is the one later passed to UnregisterCallback.
         /// </summary>
         int RegisterCallback
         (
-            [MarshalAs(UnmanagedType.Interface)] INotificationCB callback, ref ulong cb
+            [MarshalAs(UnmanagedType.Interface)] INotificationCB callback, ref ulong cookie
         );
 
         int UnregisterCallback(
-            ulong cb
+            ulong cookie
         );
 
         int SetPreference([In]
         
-        ref TrayNotifyIconComMarshallable i);
+        ref TrayNotifyIconComMarshallable icon);
 
-        int EnableAutoTray(bool b);
+        int EnableAutoTray(bool enable);
         int DoAction(bool b);
     }
 }
