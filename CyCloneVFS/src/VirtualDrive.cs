@@ -440,9 +440,7 @@ public class VirtualDrive : VirtualDriveBase
       return;
     }
 
-    var directoryInfoTarget = gc.Target;
-
-    if (directoryInfoTarget is not IcyDirectoryInfo directoryInfo)
+    if (gc.Target is not IcyDirectoryInfo directoryInfo)
     {
       return;
     }
@@ -467,9 +465,7 @@ public class VirtualDrive : VirtualDriveBase
     // continues.
     if (e.Restart == false && e.EnumerationContext != IntPtr.Zero)
     {
-      var enumerationContextTarget = FromIntPtr(e.EnumerationContext);
-
-      enumerationContext = enumerationContextTarget.Target as IEnumerationContext;
+      enumerationContext = FromIntPtr(e.EnumerationContext).Target as IEnumerationContext;
       if (enumerationContext is null)
       {
         return;
@@ -481,9 +477,7 @@ public class VirtualDrive : VirtualDriveBase
 
     if (enumerationContext == null && e.DirectoryContext != IntPtr.Zero)
     {
-      var directoryTarget = FromIntPtr(e.DirectoryContext);
-
-      directory = directoryTarget.Target as IcyDirectoryInfo;
+      directory = FromIntPtr(e.DirectoryContext).Target as IcyDirectoryInfo;
 
       if (directory is null)
       {
@@ -564,20 +558,19 @@ public class VirtualDrive : VirtualDriveBase
     {
       return;
     }
-    var enumerationContextTarget = FromIntPtr(e.EnumerationContext);
-    if (!enumerationContextTarget.IsAllocated)
+    var enumerationContextHandle = FromIntPtr(e.EnumerationContext);
+    if (!enumerationContextHandle.IsAllocated)
     {
       return;
     }
-    var enumerationContextTargetObj = enumerationContextTarget.Target;
 
-    if (enumerationContextTargetObj is not IEnumerationContext enumerationContext)
+    if (enumerationContextHandle.Target is not IEnumerationContext enumerationContext)
     {
       return;
     }
     // The handle is freed before Close runs, because the local enumerationContext reference keeps
     // the object alive for the call below.
-    enumerationContextTarget.Free();
+    enumerationContextHandle.Free();
 
     RunImpersonatedIfRequired(() =>
     {
@@ -835,9 +828,7 @@ public class VirtualDrive : VirtualDriveBase
       return;
     }
 
-    var fileContext = gc.Target;
-
-    if (fileContext is IcyDirectoryInfo)
+    if (gc.Target is IcyDirectoryInfo)
     {
       // OnDeleteFile frees the handle itself when it has a context, so the handle is freed here
       // only when no deletion is pending.
