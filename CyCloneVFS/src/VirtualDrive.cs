@@ -255,15 +255,14 @@ public class VirtualDrive : VirtualDriveBase
       if ((Root.IsRoot) & (VolumeSize == 0))
       {
         var driveInfo = Root.GetRootInfo();
-        totalSectors = (long)driveInfo.TotalSize / SectorSize;
-        long usedSectors = (long)(driveInfo.TotalSize - driveInfo.AvailableFreeSpace) / SectorSize;
-        availableSectors = (long)driveInfo.AvailableFreeSpace / SectorSize;
+        totalSectors = driveInfo.TotalSize / SectorSize;
+        availableSectors = driveInfo.AvailableFreeSpace / SectorSize;
         FreeSectors = availableSectors;
       }
       else
       {
         totalSectors = TotalSectors;
-        long totalSize = (long)Root.TotalSize;
+        long totalSize = Root.TotalSize;
         if (totalSize == 0)
         {
           // An empty root reports the whole volume as free.
@@ -533,7 +532,7 @@ public class VirtualDrive : VirtualDriveBase
         e.LastWriteTime = nextEntry.LastWriteTime;
         // Casting through uint zero-extends the attribute bits, so a set high bit cannot
         // sign-extend into the long.
-        e.Attributes = (long)(uint)nextEntry.Attributes;
+        e.Attributes = (uint)nextEntry.Attributes;
 
         if (nextEntry.IsDirectory)
         {
@@ -550,7 +549,7 @@ public class VirtualDrive : VirtualDriveBase
       {
         e.FileFound = false;
       }
-    }); ;
+    });
   }
   protected virtual void OnCloseDirectoryEnumeration(object sender, CbfsCloseDirectoryEnumerationEventArgs e)
   {
@@ -604,7 +603,7 @@ public class VirtualDrive : VirtualDriveBase
         // Change counted in whole sectors. With SectorSize 512, a length of 1000 and an allocation
         // of 5000 give 9 - 1 = 8 sectors. Shrinking gives a negative change, which returns sectors
         // to FreeSectors.
-        long allocationChange = e.AllocationSize / SectorSize - stream.Length / SectorSize; ;
+        long allocationChange = e.AllocationSize / SectorSize - stream.Length / SectorSize;
 
         // The request fails before any resize, so FreeSectors never drops below zero.
         if (FreeSectors < allocationChange)
