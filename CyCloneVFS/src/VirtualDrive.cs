@@ -51,8 +51,8 @@ public class VirtualDrive : VirtualDriveBase
   }
 
   protected long sectorSize = 512;
-  private int fileOpenBuffer = 8192;
-  private int fileCreateBuffer = 8192;
+  private int fileOpenBufferSize = 8192;
+  private int fileCreateBufferSize = 8192;
 
   public VirtualDrive(IcyDirectoryInfo root, StorageType storageType, long size, bool readOnly)
   {
@@ -158,26 +158,26 @@ public class VirtualDrive : VirtualDriveBase
 
   public int FileCreateBufferSize
   {
-    get => fileCreateBuffer;
+    get => fileCreateBufferSize;
     set
     {
       if (value <= 0)
       {
         throw new ArgumentOutOfRangeException(nameof(FileCreateBufferSize));
       }
-      fileCreateBuffer = value;
+      fileCreateBufferSize = value;
     }
   }
   public int FileOpenBufferSize
   {
-    get => fileOpenBuffer;
+    get => fileOpenBufferSize;
     set
     {
       if (value <= 0)
       {
         throw new ArgumentOutOfRangeException(nameof(FileOpenBufferSize));
       }
-      fileOpenBuffer = value;
+      fileOpenBufferSize = value;
     }
   }
 
