@@ -99,7 +99,7 @@ namespace Client
                         _cbProcess.OnProcessTermination += OnProcessTermination;
                         _cbProcess.Initialize("{db531ebb-5c4f-457a-bba0-33ef7f2171c0}");
                         _cbProcess.Config("EventsToFire=3");
-                        _cbProcess.StartFilter(5000);
+                        _cbProcess.StartFilter(PROCESS_FILTER_CALLBACK_TIMEOUT);
                         // Process id -1 is passed with true as a single filter entry for the
                         // process filter.
                         _cbProcess.AddFilteredProcessById(-1, true);
@@ -126,7 +126,7 @@ namespace Client
                         };
                         _cbRegistry.OnBeforeOpenKey += RegistryOnBeforeOpenKey;
                         _cbRegistry.Initialize("{db531ebb-5c4f-457a-bba0-33ef7f2171c0}");
-                        _cbRegistry.StartFilter(5000);
+                        _cbRegistry.StartFilter(REGISTRY_FILTER_CALLBACK_TIMEOUT);
                         _cbRegistry.AddFilterRule(
                             "HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Services\\KProcessHacker*",
                             0,
@@ -150,7 +150,7 @@ namespace Client
                             RuntimeLicense = "CBFILTER_RUNTIME_LICENSE_PLACEHOLDER"
                         };
                         _cbFilter.Initialize("{db531ebb-5c4f-457a-bba0-33ef7f2171c0}");
-                        _cbFilter.StartFilter(5000);
+                        _cbFilter.StartFilter(FILE_FILTER_CALLBACK_TIMEOUT);
                     }
                 }
                 catch (Exception e)

@@ -739,11 +739,11 @@ namespace Client
                     ConnectFailed += OnTryConnectFailedInitSplash;
                 }
                 // Fallback: if no connect outcome arrives within 60 seconds the splash is closed
-                // anyway. The -1 ms period makes the timer fire only once.
+                // anyway. The infinite period makes the timer fire only once.
                 timeoutTimer = new(state =>
                 {
                     SplashViewModel.Close();
-                }, null, TimeSpan.FromSeconds(60), TimeSpan.FromMilliseconds(-1));
+                }, null, TimeSpan.FromSeconds(60), Timeout.InfiniteTimeSpan);
 
                 // The filters are created here but not started; silent starting with monitoring
                 // on, and the registry filter set to monitor only.
