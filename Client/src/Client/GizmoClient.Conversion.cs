@@ -304,7 +304,7 @@ namespace Client
 
         private Executable Convert(AppExe entity)
         {
-            var app = new Executable()
+            var executable = new Executable()
             {
                 ID = entity.Id,
                 ExecutableName = entity.Caption,
@@ -324,14 +324,14 @@ namespace Client
 
             // Files, deployments, licences and tasks are added in their UseOrder sequence. Disc
             // images keep the order of the source collection.
-            app.VirtualImages.AddRange(entity.AppExeCdImages.Select(x => Convert(x)));
-            app.PersonalUserFiles.AddRange(entity.PersonalFiles.OrderBy(x => x.UseOrder).Select(x => Convert(x.PersonalFile)));
-            app.DeploymentProfiles.AddRange(entity.Deployments.OrderBy(x => x.UseOrder).Select(x => Convert(x.Deployment)));
-            app.LicenseProfiles.AddRange(entity.Licenses.OrderBy(x => x.UseOrder).Select(x => Convert(x.License)));
-            app.Tasks.AddRange(entity.Tasks.OrderBy(x => x.UseOrder).Select(x => Convert(x)));
-            app.Options = entity.Options;
+            executable.VirtualImages.AddRange(entity.AppExeCdImages.Select(x => Convert(x)));
+            executable.PersonalUserFiles.AddRange(entity.PersonalFiles.OrderBy(x => x.UseOrder).Select(x => Convert(x.PersonalFile)));
+            executable.DeploymentProfiles.AddRange(entity.Deployments.OrderBy(x => x.UseOrder).Select(x => Convert(x.Deployment)));
+            executable.LicenseProfiles.AddRange(entity.Licenses.OrderBy(x => x.UseOrder).Select(x => Convert(x.License)));
+            executable.Tasks.AddRange(entity.Tasks.OrderBy(x => x.UseOrder).Select(x => Convert(x)));
+            executable.Options = entity.Options;
 
-            return app;
+            return executable;
         }
 
         private PersonalUserFile Convert(PersonalFile entity)
@@ -544,9 +544,9 @@ namespace Client
             {
                 if (Dispatcher.IsValid)
                 {
-                    ISyncOperation myOperation = Dispatcher.CreateSyncOperation(CommandType.LogManagement, LogManagement.Add, logMessage);
-                    myOperation.StartEx();
-                    myOperation.WaitCompleteEx();
+                    ISyncOperation operation = Dispatcher.CreateSyncOperation(CommandType.LogManagement, LogManagement.Add, logMessage);
+                    operation.StartEx();
+                    operation.WaitCompleteEx();
                 }
             }).ContinueWith(task => Logger.LogError(task.Exception, "Failed to log client message."), TaskContinuationOptions.OnlyOnFaulted).ConfigureAwait(false);
         }

@@ -40,11 +40,11 @@ namespace Client
         /// </summary>
         private void RaiseAppPoriflesChange(bool isInitial = false)
         {
-            var temp = AppProfilesChange;
-            if (temp != null)
+            var currentHandler = AppProfilesChange;
+            if (currentHandler != null)
             {
                 var args = new ProfilesChangeEventArgs(isInitial);
-                foreach (EventHandler<ProfilesChangeEventArgs> handler in temp.GetInvocationList())
+                foreach (EventHandler<ProfilesChangeEventArgs> handler in currentHandler.GetInvocationList())
                 {
                     try
                     {
@@ -60,11 +60,11 @@ namespace Client
 
         private void RaiseSecuirtyPoriflesChanged(bool isInitial = false)
         {
-            var temp = SecurityProfilesChange;
-            if (temp != null)
+            var currentHandler = SecurityProfilesChange;
+            if (currentHandler != null)
             {
                 var args = new ProfilesChangeEventArgs(isInitial);
-                foreach (EventHandler<ProfilesChangeEventArgs> handler in temp.GetInvocationList())
+                foreach (EventHandler<ProfilesChangeEventArgs> handler in currentHandler.GetInvocationList())
                 {
                     try
                     {
@@ -80,10 +80,10 @@ namespace Client
 
         private void RaiseGroupConfigurationChanged()
         {
-            var temp = GroupConfigurationChange;
-            if (temp != null)
+            var currentHandler = GroupConfigurationChange;
+            if (currentHandler != null)
             {
-                foreach (EventHandler<GroupConfigurationChangeEventArgs> handler in temp.GetInvocationList())
+                foreach (EventHandler<GroupConfigurationChangeEventArgs> handler in currentHandler.GetInvocationList())
                 {
                     try
                     {
@@ -99,13 +99,13 @@ namespace Client
 
         private void RaiseUserPasswordChange(string newPassword)
         {
-            var temp = UserPasswordChange;
-            if (temp != null)
+            var currentHandler = UserPasswordChange;
+            if (currentHandler != null)
             {
                 // The same args instance is passed to every handler, so a change one handler makes
                 // to it is seen by the handlers after it.
                 var args = new UserPasswordChangeEventArgs(newPassword);
-                foreach (EventHandler<UserPasswordChangeEventArgs> handler in temp.GetInvocationList())
+                foreach (EventHandler<UserPasswordChangeEventArgs> handler in currentHandler.GetInvocationList())
                 {
                     try
                     {
@@ -121,11 +121,11 @@ namespace Client
 
         private void RaiseUserProfileChange(IUserProfile newUserProfile, IUserProfile oldUserProfile)
         {
-            var temp = UserProfileChange;
-            if (temp != null)
+            var currentHandler = UserProfileChange;
+            if (currentHandler != null)
             {
                 var args = new UserProfileChangeArgs(newUserProfile, oldUserProfile);
-                foreach (EventHandler<UserProfileChangeArgs> handler in temp.GetInvocationList())
+                foreach (EventHandler<UserProfileChangeArgs> handler in currentHandler.GetInvocationList())
                 {
                     try
                     {
@@ -159,12 +159,12 @@ namespace Client
         /// </summary>
         private void RaiseContextCollectionChange(object sender, CollectionChangeEventArgs args)
         {
-            var temp = ExecutionContextCollectionChange;
-			if (temp != null)
+            var currentHandler = ExecutionContextCollectionChange;
+			if (currentHandler != null)
             {
                 // Called from GetExecutionContext and DestroyExecutionContext while the
                 // ExecutionContexts lock is held, so handlers run under that lock.
-                foreach (EventHandler<CollectionChangeEventArgs> handler in temp.GetInvocationList())
+                foreach (EventHandler<CollectionChangeEventArgs> handler in currentHandler.GetInvocationList())
                 {
                     try
                     {
@@ -184,12 +184,12 @@ namespace Client
         /// </summary>
         private void RaiseContextStateChange(object sender, ExecutionContextStateArgs e)
         {
-            var temp = ExecutionContextStateChange;
+            var currentHandler = ExecutionContextStateChange;
             // The args are built even when there are no subscribers.
             var args = new ClientExecutionContextStateArgs(e.ExecutableId, e.NewState, e.OldState, e.StateObject);
-            if (temp != null)
+            if (currentHandler != null)
             {
-                foreach (EventHandler<ClientExecutionContextStateArgs> handler in temp.GetInvocationList())
+                foreach (EventHandler<ClientExecutionContextStateArgs> handler in currentHandler.GetInvocationList())
                 {
                     try
                     {
@@ -237,10 +237,10 @@ namespace Client
                 GracePeriodTime = gracePeriodTime
             };
 
-            var temp = GracePeriodChange;
-            if (temp != null)
+            var currentHandler = GracePeriodChange;
+            if (currentHandler != null)
             {
-                foreach (EventHandler<GracePeriodChangeEventArgs> handler in temp.GetInvocationList())
+                foreach (EventHandler<GracePeriodChangeEventArgs> handler in currentHandler.GetInvocationList())
                 {
                     try
                     {
@@ -802,7 +802,7 @@ namespace Client
         /// </summary>
         public async Task<int> ExecutionContextActiveCountGetAsync(int callingExecutableId, CancellationToken ct = default)
         {
-            var list = new List<int>();
+            var activeList = new List<int>();
             var removeList = new List<int>();
             await _executionContextLock.WaitAsync(ct).ConfigureAwait(false);
             try
@@ -826,7 +826,7 @@ namespace Client
                                 }
                                 else
                                 {
-                                    list.Add(key);
+                                    activeList.Add(key);
                                 }
                             }
                         }
@@ -843,7 +843,7 @@ namespace Client
 
             // The caller's own executable is left out, so with active ids {3, 7} and caller 3 the
             // result is 1.
-            return list.Count(x => x != callingExecutableId);
+            return activeList.Count(x => x != callingExecutableId);
         }
         #endregion
 

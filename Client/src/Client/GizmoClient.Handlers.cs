@@ -41,7 +41,7 @@ namespace Client
             // Exposes the profile name to child processes; empty when no profile matches.
             Environment.SetEnvironmentVariable("CUR_SEC_PROFILE", this.CurrentSecurityProfile?.Name ?? string.Empty);
             this.TaskManagerDisabled = CurrentSecurityProfile?.Policies
-                .Where(POLICY => POLICY.Type == SecurityPolicyType.TaskManager)
+                .Where(policy => policy.Type == SecurityPolicyType.TaskManager)
                 .Any() == true;
             RaiseSecuirtyPoriflesChanged(initial);
             // The initial call only records the profile; later changes reapply it when security is
@@ -764,11 +764,11 @@ namespace Client
 
             // Each handler runs inside its own try, so one failing subscriber does not stop the
             // rest; the delegate is copied first so unsubscribing during the raise is harmless.
-            var curUsageHandler = this.ApplicationRated;
-            if (curUsageHandler != null)
+            var currentHandler = this.ApplicationRated;
+            if (currentHandler != null)
             {
                 Gizmo.Client.ApplicationRateEventArgs args = new(appId, overallRating, userRating);
-                foreach (EventHandler<Gizmo.Client.ApplicationRateEventArgs> handler in curUsageHandler.GetInvocationList())
+                foreach (EventHandler<Gizmo.Client.ApplicationRateEventArgs> handler in currentHandler.GetInvocationList())
                 {
                     try
                     {
@@ -784,11 +784,11 @@ namespace Client
 
         private void RaiseActivityChange(ClientStartupActivity activity)
         {
-            var curUsageHandler = this.ActivityChange;
-            if (curUsageHandler != null)
+            var currentHandler = this.ActivityChange;
+            if (currentHandler != null)
             {
                 Gizmo.Client.ClientActivityEventArgs args = new(activity);
-                foreach (EventHandler<Gizmo.Client.ClientActivityEventArgs> handler in curUsageHandler.GetInvocationList())
+                foreach (EventHandler<Gizmo.Client.ClientActivityEventArgs> handler in currentHandler.GetInvocationList())
                 {
                     try
                     {

@@ -140,20 +140,20 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
         return new Exception(ex.Message);
     }
 
-    private void RestoreSpecailFoldersPaths(KnownFolderTypes byEnum = KnownFolderTypes.All)
+    private void RestoreSpecailFoldersPaths(KnownFolderTypes folderTypes = KnownFolderTypes.All)
     {
-        foreach (var flag in byEnum.GetIndividualFlags())
+        foreach (var folderType in folderTypes.GetIndividualFlags())
         {
             try
             {
-                var guidValue = flag.GetGuidValue();
+                var guidValue = folderType.GetGuidValue();
                 if (Environment.OSVersion.Version.Major >= 6)
                 {
                     cyPath.RedirectSpecialFolder(guidValue, null, true);
                 }
                 else
                 {
-                    var specialFolderValue = flag.GetSpecialFolderValue();
+                    var specialFolderValue = folderType.GetSpecialFolderValue();
                     if (specialFolderValue != (Environment.SpecialFolder)ushort.MaxValue)
                     {
                         cyPath.RedirectSpecialFolder(specialFolderValue, null, true);
@@ -162,7 +162,7 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
             }
             catch (Exception ex)
             {
-                LogAddError($"Default Folder redirection failed {flag}.", ex, LogCategories.User);
+                LogAddError($"Default Folder redirection failed {folderType}.", ex, LogCategories.User);
             }
             finally
             {
@@ -171,17 +171,17 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
         }
     }
 
-    private void RedirectSpecialFoldersPaths(KnownFolderTypes byEnum, string basePath)
+    private void RedirectSpecialFoldersPaths(KnownFolderTypes folderTypes, string basePath)
     {
-        foreach (var flag in byEnum.GetIndividualFlags())
+        foreach (var folderType in folderTypes.GetIndividualFlags())
         {
             try
             {
                 string? osPath = string.Empty,
                         folderName = string.Empty,
                         redirectedPath = string.Empty;
-                var guidValue = flag.GetGuidValue();
-                var specialFolderValue = flag.GetSpecialFolderValue();
+                var guidValue = folderType.GetGuidValue();
+                var specialFolderValue = folderType.GetSpecialFolderValue();
 
                 if (Environment.OSVersion.Version.Major >= 6)
                 {
@@ -754,7 +754,7 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
         }
 
         var timeValue = minutes.ToString();
-        var MESSAGE_WARNING = _localizationService.GetString("GIZ_TIME_NOTIFICATION_TITLE") ?? "WARNING";
+        var notificationTitle = _localizationService.GetString("GIZ_TIME_NOTIFICATION_TITLE") ?? "WARNING";
 
         NOTIFICATION_MESSAGE = this.GetSettingsValue<string?>(nameof(ClientSettings.TimeNotificationMessage));
         if (string.IsNullOrWhiteSpace(NOTIFICATION_MESSAGE))
@@ -793,8 +793,8 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
 
         if (type.HasFlag(TimeLeftWarningType.Visual))
         {
-            var task = await _serviceProvider.GetRequiredService<IClientNotificationService>().ShowAlertNotification(Gizmo.UI.AlertTypes.Warning, MESSAGE_WARNING, NOTIFICATION_MESSAGE, null, Gizmo.UI.Services.NotificationAddOptions.DefaultAcknowledge);
-            visualTask = task.WaitForResultAsync();
+            var result = await _serviceProvider.GetRequiredService<IClientNotificationService>().ShowAlertNotification(Gizmo.UI.AlertTypes.Warning, notificationTitle, NOTIFICATION_MESSAGE, null, Gizmo.UI.Services.NotificationAddOptions.DefaultAcknowledge);
+            visualTask = result.WaitForResultAsync();
         }
 
         if (audibleTask != null)

@@ -196,10 +196,10 @@ namespace Client
 
                 // Low error correction leaves the most room for data in each symbol. The zero
                 // argument renders the SVG without a quiet-zone border.
-                string hostQrCodeBase64 = QrCode.EncodeBinary(qrCodeBuffer, QrCode.Ecc.Low)
+                string hostQrCodeSvg = QrCode.EncodeBinary(qrCodeBuffer, QrCode.Ecc.Low)
                                                 .ToSvgString(0);
                 
-                return new HostQRCodeResult { QRCode = hostQrCodeBase64 };
+                return new HostQRCodeResult { QRCode = hostQrCodeSvg };
             }
             catch (Exception exception)
             {

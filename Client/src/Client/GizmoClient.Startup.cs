@@ -60,15 +60,15 @@ namespace Client
             Settings.SetDefaults(false);
 
             if (
-                ClientSettings.TryGetCacheSettingsFileName(out string SETTINGS_FILE_NAME) &&
-                File.Exists(SETTINGS_FILE_NAME)
+                ClientSettings.TryGetCacheSettingsFileName(out string settingsFileName) &&
+                File.Exists(settingsFileName)
                 )
             {
                 // A cached settings file that is corrupt or unreadable is logged and ignored, so
                 // startup continues with the defaults.
                 try
                 {
-                    if (SharedSettings.FromFile<ClientSettings>(SETTINGS_FILE_NAME) is ClientSettings settings)
+                    if (SharedSettings.FromFile<ClientSettings>(settingsFileName) is ClientSettings settings)
                     {
                         SetSettings(settings, false);
                     }
@@ -113,11 +113,11 @@ namespace Client
                 {
                     // The flag is read as a disable switch. Filtering starts only when the setting
                     // is false and the driver is installed.
-                    ClientSettings.TryGetRegistryFilterSettings(out bool REGISTRY_FILTER_IS_ENABLED);
+                    ClientSettings.TryGetRegistryFilterSettings(out bool registryFilterDisabled);
                     // The registry filter starts only when this setting is false and the driver is
                     // installed. A failure here is logged and does not stop the file filter from
                     // starting.
-                    if (!REGISTRY_FILTER_IS_ENABLED && CBHelperBase<Cbregistry>.DriverInstalled)
+                    if (!registryFilterDisabled && CBHelperBase<Cbregistry>.DriverInstalled)
                     {
 
                         _cbRegistry = new Cbregistry()
@@ -140,10 +140,10 @@ namespace Client
                 }
                 try
                 {
-                    ClientSettings.TryGetFileFilterSettings(out bool FILE_FILTER_IS_ENABLED);
+                    ClientSettings.TryGetFileFilterSettings(out bool fileFilterDisabled);
                     // The same rule applies as for the registry filter: the file filter starts
                     // only when the setting is false and the driver is installed.
-                    if (!FILE_FILTER_IS_ENABLED && CBHelperBase<Cbfilter>.DriverInstalled)
+                    if (!fileFilterDisabled && CBHelperBase<Cbfilter>.DriverInstalled)
                     {
                         _cbFilter = new Cbfilter
                         {
@@ -208,7 +208,7 @@ namespace Client
                         {
                             RaiseActivityChange(ClientStartupActivity.ConfigurationInitialization);
                             var addresses = await Dns.GetHostAddressesAsync(hostname);
-                            preferedIpAddress = addresses.Where(ADDRESS => ADDRESS.AddressFamily == AddressFamily.InterNetwork).FirstOrDefault();
+                            preferedIpAddress = addresses.Where(address => address.AddressFamily == AddressFamily.InterNetwork).FirstOrDefault();
                         }
                         if(preferedIpAddress != null)
                         {

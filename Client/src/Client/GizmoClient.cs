@@ -716,7 +716,7 @@ namespace Client
                 timeoutTimer.Dispose();
             }
 
-            async Task OnTryConnectFailedInitSplash(object sender, ConnectEventArgs ex)
+            async Task OnTryConnectFailedInitSplash(object sender, ConnectEventArgs e)
             {
                 await SplashViewModel.ContinueTask;
                 timeoutTimer.Dispose();
@@ -802,11 +802,11 @@ namespace Client
                     {
                         if (Settings.UnlockLogOffOnStart)
                         {
-                            var lastUnlockTimer = Settings.UnlockTime;
+                            var lastUnlockTime = Settings.UnlockTime;
                             // The log-off on start is confirmed only when the recorded unlock is
                             // missing or at least 12 hours old; for example, an unlock 13 hours
                             // ago confirms it and clears both settings.
-                            if (!lastUnlockTimer.HasValue || (DateTime.Now - lastUnlockTimer.Value).TotalHours >= 12)
+                            if (!lastUnlockTime.HasValue || (DateTime.Now - lastUnlockTime.Value).TotalHours >= 12)
                             {
                                 Settings.UnlockLogOffOnStart = false;
                                 Settings.UnlockTime = null;
