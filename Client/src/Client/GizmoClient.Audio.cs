@@ -20,7 +20,7 @@ public sealed partial class GizmoClient : NetworkBase, IClient, IProcessMonitor,
     /// <summary>
     /// The user time notice last shown, which the audible notice speaks.
     /// </summary>
-    private string NOTIFICATION_MESSAGE;
+    private string _notificationMessage;
 
     private const int VOLUME_FADE_STEP_SPAN = 50;
 

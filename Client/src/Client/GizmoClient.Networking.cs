@@ -756,19 +756,19 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
         var timeValue = minutes.ToString();
         var notificationTitle = _localizationService.GetString("GIZ_TIME_NOTIFICATION_TITLE") ?? "WARNING";
 
-        NOTIFICATION_MESSAGE = this.GetSettingsValue<string?>(nameof(ClientSettings.TimeNotificationMessage));
-        if (string.IsNullOrWhiteSpace(NOTIFICATION_MESSAGE))
+        _notificationMessage = this.GetSettingsValue<string?>(nameof(ClientSettings.TimeNotificationMessage));
+        if (string.IsNullOrWhiteSpace(_notificationMessage))
         {
-            NOTIFICATION_MESSAGE = _localizationService.GetString("GIZ_TIME_NOTIFICATION_MESSAGE", timeValue);
+            _notificationMessage = _localizationService.GetString("GIZ_TIME_NOTIFICATION_MESSAGE", timeValue);
         }
 
-        if (string.IsNullOrWhiteSpace(NOTIFICATION_MESSAGE))
+        if (string.IsNullOrWhiteSpace(_notificationMessage))
         {
             return;
         }
-        if (NOTIFICATION_MESSAGE.IndexOf("{0}") != -1)
+        if (_notificationMessage.IndexOf("{0}") != -1)
         {
-            NOTIFICATION_MESSAGE = string.Format(NOTIFICATION_MESSAGE, timeValue);
+            _notificationMessage = string.Format(_notificationMessage, timeValue);
         }
 
         Task? audibleTask = null;
@@ -793,7 +793,7 @@ public sealed partial class GizmoClient : NetworkBase, IClient,
 
         if (type.HasFlag(TimeLeftWarningType.Visual))
         {
-            var result = await _serviceProvider.GetRequiredService<IClientNotificationService>().ShowAlertNotification(Gizmo.UI.AlertTypes.Warning, notificationTitle, NOTIFICATION_MESSAGE, null, Gizmo.UI.Services.NotificationAddOptions.DefaultAcknowledge);
+            var result = await _serviceProvider.GetRequiredService<IClientNotificationService>().ShowAlertNotification(Gizmo.UI.AlertTypes.Warning, notificationTitle, _notificationMessage, null, Gizmo.UI.Services.NotificationAddOptions.DefaultAcknowledge);
             visualTask = result.WaitForResultAsync();
         }
 

@@ -155,7 +155,7 @@ public sealed partial class GizmoClient : NetworkBase, IClient, IProcessMonitor,
         {
             using var synth = new SpeechSynthesizer();
 
-            using var stream = await synth.SynthesizeTextToStreamAsync(this.NOTIFICATION_MESSAGE);
+            using var stream = await synth.SynthesizeTextToStreamAsync(this._notificationMessage);
             var bytes = new byte[stream.Size];
             var buffer = bytes.AsBuffer();
             // The synthesized stream is read in full into memory because SoundPlayer needs a
