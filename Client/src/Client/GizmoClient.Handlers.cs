@@ -239,8 +239,7 @@ namespace Client
 
         public async Task<IAppExecutionContextResult> AppExeExecutionContextGetAsync(int appExeId, CancellationToken cancellationToken = default)
         {
-            var result = await GetExecutionContextAsync(appExeId, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
-            return result;
+            return await GetExecutionContextAsync(appExeId, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 
         }
 
@@ -542,9 +541,9 @@ namespace Client
                     // type load errors are expanded so each loader exception is logged.
                     foreach (Exception pluginLoadError in errors)
                     {
-                        if (pluginLoadError is ReflectionTypeLoadException)
+                        if (pluginLoadError is ReflectionTypeLoadException pluginTypeLoadError)
                         {
-                            foreach (Exception pluginTypeLoadException in (pluginLoadError as ReflectionTypeLoadException).LoaderExceptions)
+                            foreach (Exception pluginTypeLoadException in pluginTypeLoadError.LoaderExceptions)
                                 LogAddError("Plugin load failed.", pluginTypeLoadException, LogCategories.Failure);
                         }
                         else

@@ -601,9 +601,7 @@ namespace Client
                     return string.Empty;
                 }
 
-                string source = "https://cache/" + imageRelativePath.Replace("\\", "/");
-
-                return source;
+                return "https://cache/" + imageRelativePath.Replace("\\", "/");
             }
             catch (OperationCanceledException)
             {

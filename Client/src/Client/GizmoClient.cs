@@ -577,7 +577,7 @@ namespace Client
                     return;
 
                 var args = new ShutDownEventArgs(restart, crashed);
-                foreach (EventHandler<ShutDownEventArgs> handler in handlers.GetInvocationList().Cast<EventHandler<ShutDownEventArgs>>())
+                foreach (EventHandler<ShutDownEventArgs> handler in handlers.GetInvocationList())
                 {
                     try { handler(this, args); }
                     catch (Exception ex)
