@@ -103,12 +103,12 @@ namespace Client
                 if (!string.IsNullOrEmpty(imageHash))
                 {
 
-                    string tmpRealtiveImagePath = Path.Combine("Image", imageTypePath, imageHash);
-                    string tmpFullImagePath = Path.Combine(cacheFullPath, tmpRealtiveImagePath);
-                    if (File.Exists(tmpFullImagePath))
+                    string cachedRealtiveImagePath = Path.Combine("Image", imageTypePath, imageHash);
+                    string cachedFullImagePath = Path.Combine(cacheFullPath, cachedRealtiveImagePath);
+                    if (File.Exists(cachedFullImagePath))
                     {
                         // ok
-                        return tmpRealtiveImagePath;
+                        return cachedRealtiveImagePath;
                     }
                 }
 
