@@ -1,7 +1,6 @@
 // Stand-in for namespaces of outside libraries (not available) that the project imports but names nothing
 // from. A namespace with no type does not reach another assembly, so each holds one internal marker.
 
-namespace CBFSConnect { internal static class NamespaceMarker { } }
 namespace CoreLib.Commanding { internal static class NamespaceMarker { } }
 namespace CoreLib.Cryptography { internal static class NamespaceMarker { } }
 namespace CoreLib.Extensions { internal static class NamespaceMarker { } }

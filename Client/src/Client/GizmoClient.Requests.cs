@@ -1,4 +1,4 @@
-using CBFSConnect;
+using callback.CBFSConnect;
 using CoreLib;
 using CyClone.Core.Process;
 using Gizmo;
